@@ -1,0 +1,4 @@
+/// <summary>
+/// Size classes for cubes.
+/// </summary>
+public enum CubeSize { Small, Medium, Large }

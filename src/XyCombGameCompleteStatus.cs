@@ -1,0 +1,4 @@
+/// <summary>
+/// Outcome of a finished XyComb game.
+/// </summary>
+public enum XyCombGameCompleteStatus { Win, Draw, Defeat }

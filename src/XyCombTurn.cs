@@ -1,0 +1,4 @@
+/// <summary>
+/// Whose turn it is in XyComb.
+/// </summary>
+public enum XyCombTurn { Player, Oponent }
