@@ -4,6 +4,7 @@
 /// </summary>
 [System.Serializable]
 public class BackEffect {
+	public const int TYPE_TERMO_EMULATION = 3;
 	
 	public int type;
 	public float x, y;

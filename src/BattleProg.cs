@@ -24,7 +24,7 @@ public class BattleProg{
 		colorDead=Globals.COLOR_CREY_4;
 	}
 
-	public void ProgRun(CallbackBattleProg callback_, int callbackID_, bool groupWithNext=false){
+	public void ProgRun(CallbackBattleProg callback_, int callbackID_=0, bool groupWithNext=false){
 		if(!records.ContainsKey(curID)){
 			records[curID]=new List<BattleProgRecord>();
 			doneFlags[curID]=false;

@@ -120,7 +120,7 @@ public class BossSmallBug : Boss
     {
         if (crit)
         {
-            screen.flyCaption.Add(Globals.S("lblCritical"), traceVec.x, traceVec.y + 1, -3, -1, -1, shouldBlink:true);
+            screen.flyCaption.Add(Globals.S("lblCritical"), traceVec.x, traceVec.y + 1, -3, -1, -1, isWide:true);
         }
 
         screen.flyCaption.Add("-" + HP.ToString(), traceVec.x, traceVec.y, -3, -1, -1);

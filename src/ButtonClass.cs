@@ -441,7 +441,7 @@ public class Button
     /// Each part keeps its offset from the build-time anchor, so moving the anchor by d moves every
     /// part by d.
     /// </summary>
-    public void SetPos(float xx, float yy, float zz)
+    public void SetPos(float xx, float yy, float zz = -1f)
     {
         x = xx; y = yy; z = zz;
         if(label != null) {

@@ -18,6 +18,11 @@ public class CS
     public TextLight[] lights; // light for frames
 
     public static float MAX_CHAT_HEIGHT = 16.0f;
+    // ScreenPlanet's names: Button gamepad flags, InfoWindow type, FlyCaption colour index, Thing type, characters, ArrowPress directions.
+    public const int CODE_BUTTON = NwnConst.GP_NORTH, CODE_BUTTON_1 = NwnConst.GP_ESC, CODE_BUTTON_2 = NwnConst.GP_MENU, CODE_BUTTON_3 = NwnConst.GP_EAST, CODE_BUTTON_4 = NwnConst.GP_FIRE;
+    public const int CODE_INFO_WINDOW = InfoWindow.WIN_OK, CODE_FLY_CAPTION = 1, CODE_FLY_CAPTION_TALK = 2, CODE_BLASTER = Thing.thngBlaster;
+    public const int SYM_DASH = '-', SYM_PERCENT = '%', SYM_COMMA = ',', SYM_BAR = '|', SYM_SLASH = '/', SYM_OPEN_SQUARE_BRACE = '[', SYM_CLOSE_SQUARE_BRACE = ']';
+    public const int ARROW_NORTH = 0, ARROW_SOUTH = 1, ARROW_WEST = 2, ARROW_EAST = 3;
 
     public List<TShader> shaders;
 
@@ -143,7 +148,7 @@ public class CS
         return locals[lng];
     } // createLocal
 
-    public void ChangeFramesColor(Color[] c)
+    public void ChangeFramesColor(params Color[] c)
     {
         for (int i = 0; i < frames; i++)
         {

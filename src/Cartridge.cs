@@ -16,6 +16,7 @@ public class Cartridge
 	public const int crtInductor = 1;
 	public const int crtEnergyShield = 2;
 	public const int crtChaosShield = 3;
+	public const int TYPE_SHIELD = crtPowerShield, TYPE_BARRIER = crtInductor, TYPE_WAVE = crtEnergyShield, TYPE_ALLOY = crtChaosShield;
 	
 	public int category;
 	public int type;

@@ -123,7 +123,7 @@ public class Fire {
 
 	}
 
-	public void SetColors( Color[] clrs ) {
+	public void SetColors( params Color[] clrs ) {
 	
 		colors.Clear();
 		for( int c = 0; c < clrs.Length; c++ ) {

@@ -34,7 +34,7 @@ public class FlyCaption
         modeAccel = modeAcceleration;
     }
 
-    public void Add(string s, float xx, float yy, float zz, float v = -1f, float dur = -1f, int colorIndex = 0,
+    public void Add(string s, float xx, float yy, float zz = -3f, float v = -1f, float dur = -1f, int colorIndex = 0,
         bool isWide = false)
     {
         capStrings.Add(s);

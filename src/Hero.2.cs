@@ -323,7 +323,7 @@ public class HeroMesh : Hero
     /// Created at the origin. ColossusHeart and InductionBoost get health but no icon.
     /// </summary>
     public static HeroMesh Create(
-        int sType, TextScreen scr, Fire f, FlyCaption fc)
+        int sType, TextScreen scr, Fire f = null, FlyCaption fc = null)
     {
 		HeroMesh hp = new HeroMesh (
             sType,

@@ -155,21 +155,21 @@ public struct PeriodicTrans {
         this.py2 = py2_;
     }
 
-    public void SetPeriodicAngleX(float rax_, float aax_, float pax_) {
+    public void SetPeriodicAngleX(float rax_, float aax_, float pax_ = 0f) {
         this.periodicAngleFlag = true;
         this.rax = rax_;
         this.aax = aax_;
         this.pax = pax_;
     }
 
-    public void SetPeriodicAngleY(float ray_, float aay_, float pay_) {
+    public void SetPeriodicAngleY(float ray_, float aay_, float pay_ = 0f) {
         this.periodicAngleFlag = true;
         this.ray = ray_;
         this.aay = aay_;
         this.pay = pay_;
     }
 
-    public void SetPeriodicAngleZ(float raz_, float aaz_, float paz_) {
+    public void SetPeriodicAngleZ(float raz_, float aaz_, float paz_ = 0f) {
         this.periodicAngleFlag = true;
         this.raz = raz_;
         this.aaz = aaz_;

@@ -47,7 +47,7 @@ public class PopUpPropPanel
         top = 0;
     }
 
-    public void AddProp(string propRes, string v, string units, bool vAsRes = false)
+    public void AddProp(string propRes, string v, string units = "", bool vAsRes = false)
     {
         propResOfNames.Add(propRes);
         propValues.Add(v);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using static Shaman;
 using static Sprite;
 using static Thing;
 using static Globals;

@@ -28,8 +28,8 @@ public class ScreenExtras : TextScreen
 	{
 		backEffect = new BackEffect(3, "-:-:-:*+g&@W");
 		tabRes = new string[2] { "btnExtrasCredits", "btnExtrasThanks" };
-		buttons.Add(new Button(1, "btnBack", 94f, 29f, 0f, 5, 3, 1, 4, PushBack, Key.Escape, 16, isMouse: true, "Esc#202020;(#808080;B#202020;)", isTutor: false));
-		buttons.Add(new Button(1, "creditsLine13", 54f, 16f, 0f, 5, 3, 2, 4, PushDLC, Key.Space, 4, isMouse: true, "Space#202020;(#808080;X#202020;)", isTutor: false));
+		buttons.Add(new Button(1, "btnBack", 94f, 29f, 0f, 5, 3, 1, 4, PushBack, Key.Escape, 16, autoW: true, "Esc#202020;(#808080;B#202020;)", noRes: false));
+		buttons.Add(new Button(1, "creditsLine13", 54f, 16f, 0f, 5, 3, 2, 4, PushDLC, Key.Space, 4, autoW: true, "Space#202020;(#808080;X#202020;)", noRes: false));
 		dlcButton = buttons[buttons.Count - 1];
 		slotSprite = new Sprite(Globals.cSprites.cs["CartHeroSlot1"], 0f, 0f, 1f);
 		thanksColor = Globals.HEX2Color("34edf3");

@@ -360,7 +360,7 @@ public class ScreenHighway : TextScreen
 		// Only the first two heroes get fixed spots. Any others keep their previous coordinates.
 		for (int i = 0; i < Globals.heroSubList.Count; i++)
 		{
-			heroes.Add((TextHero)Globals.heroSubList[i]);
+			heroes.Add((HeroCharacter)Globals.heroSubList[i]);
 			switch (i)
 			{
 				case 0: heroes[i].x = 37; heroes[i].y = 8; break;

@@ -32,12 +32,12 @@ public class ScreenInn : TextScreen
 		: base(16)
 	{
 		backEffect = new BackEffect(3, "-:-:-:*+g&@W");
-		backButton = new Button(1, "btnBack", 94f, 28f, -1f, 5, 3, 1, 4, PushBack, Key.Escape, 16, isMouse: true, "Esc#202020;(#808080;B#202020;)", isTutor: false);
+		backButton = new Button(1, "btnBack", 94f, 28f, -1f, 5, 3, 1, 4, PushBack, Key.Escape, 16, autoW: true, "Esc#202020;(#808080;B#202020;)", noRes: false);
 		buttons.Add(backButton);
-		checkButton = new Button(1, "btnCheckIn", 22f, 15f, 0f, 5, 3, 3, 4, PushCheckIn, Key.C, 32, isMouse: true, "C#202020;(#808080;A#202020;)", isTutor: false);
+		checkButton = new Button(1, "btnCheckIn", 22f, 15f, 0f, 5, 3, 3, 4, PushCheckIn, Key.C, 32, autoW: true, "C#202020;(#808080;A#202020;)", noRes: false);
 		buttons.Add(checkButton);
 		innButton = buttons[buttons.Count - 1];
-		buttons.Add(new Button(1, "btnVisit", 72f, 15f, 0f, 5, 3, 3, 4, PushVisit, Key.V, 4, isMouse: true, "V#202020;(#808080;X#202020;)", isTutor: false));
+		buttons.Add(new Button(1, "btnVisit", 72f, 15f, 0f, 5, 3, 3, 4, PushVisit, Key.V, 4, autoW: true, "V#202020;(#808080;X#202020;)", noRes: false));
 		skillButton = buttons[buttons.Count - 1];
 		innHighSprite = new Sprite(Globals.cSprites.cs["InnHigh"], -0.5f, 29f, 0f);
 		innMidSprite = new Sprite(Globals.cSprites.cs["InnMid"], -0.5f, 20f, 0f);
@@ -52,7 +52,7 @@ public class ScreenInn : TextScreen
 		colorLabels = Globals.HEX2Color("666666");
 		colorGround = Globals.HEX2Color("030806");
 		mainColor = Globals.HEX2Color("5200FF");
-		fire = new Fire(96, 30, 0f, 29f, 5f, isCollide: true, 3);
+		fire = new Fire(96, 30, 0f, 29f, 5f, makeBottomFire: true, 3);
 		fire.burnCount = 1f;
 		fire.perlinScale = 0.1f;
 		fire.speed = 3f;
@@ -70,7 +70,7 @@ public class ScreenInn : TextScreen
 		fire.patternStr = new string[10] { "+++++++.++", "++%+H++%.+", "++++.++%++", "++.+E+++.+", "++%++++%++", "++.+A+++.+", "++%++++%+.", "++++L.++++", "+++%+.+%++", "+++++++.++" };
 		arrLeftSprite = new Sprite(Globals.cSprites.cs["DiagonalArrowLeft"], 19f, 12f, 0f);
 		arrRightSprite = new Sprite(Globals.cSprites.cs["DiagonalArrowRight"], 71f, 12f, 0f);
-		flyCaption = new FlyCaption(4f, 2f, 3, new Color[1] { Globals.HEX2Color("00FF00") }, isCollide: true);
+		flyCaption = new FlyCaption(4f, 2f, 3, new Color[1] { Globals.HEX2Color("00FF00") }, modeAcceleration: true);
 		blackTex = Globals.CreateColorTexture(Color.black);
 		// Black rectangle sized in pixels at 48 per character cell, kept hidden and fully
 		// transparent until used.
@@ -211,11 +211,11 @@ public class ScreenInn : TextScreen
 				{
 					// Character choice is a fixed hash of row and column into the ten-character
 					// pattern, so the ground texture does not change between frames.
-					Globals.RenderChr(text[(i * 777 + j * 7 + i * 77) % 10], j, num2, 40f, colorGround * 1.2f, isBack: false);
+					Globals.RenderChr(text[(i * 777 + j * 7 + i * 77) % 10], j, num2, 40f, colorGround * 1.2f, isWide: false);
 				}
 				else
 				{
-					Globals.RenderChr(text[(i * 777 + j * 7 + i * 77) % 10], j, num2, 40f, colorGround * 0.3f, isBack: false);
+					Globals.RenderChr(text[(i * 777 + j * 7 + i * 77) % 10], j, num2, 40f, colorGround * 0.3f, isWide: false);
 				}
 			}
 			num++;
@@ -231,11 +231,11 @@ public class ScreenInn : TextScreen
 				float num3 = 6f - (float)num + Mathf.Sin((0.1f + (float)k * 0.0005f) * (float)l + 0.1f * (float)k + 2f) * 1.1f;
 				if (Mathf.Sin((0.1f + (float)k * 0.0005f) * (float)l + 0.1f * (float)k + 2f + t * (1f + (float)k * 0.3f)) > 0.8f)
 				{
-					Globals.RenderChr(text[(k * 2 * 777 + l * 7 + k * 77) % 10], l, num3, 40f, colorGround * 4f, isBack: false);
+					Globals.RenderChr(text[(k * 2 * 777 + l * 7 + k * 77) % 10], l, num3, 40f, colorGround * 4f, isWide: false);
 				}
 				else
 				{
-					Globals.RenderChr(text[(k * 2 * 777 + l * 7 + k * 77) % 10], l, num3, 40f, colorGround, isBack: false);
+					Globals.RenderChr(text[(k * 2 * 777 + l * 7 + k * 77) % 10], l, num3, 40f, colorGround, isWide: false);
 				}
 			}
 			num++;

@@ -92,7 +92,7 @@ public class ScreenIntro: TextScreen {
        newGameButton.selectable=true;
        buttons.Add(newGameButton);
 
-       sand=new Sandbox(100,32,-2,30,0,false,1.0f,0.5f,
+       sand=new Sandbox(100,32,-2,30,0,false,1,0.5f,
 "####################################################################################################\n"+
 "##                                                                                                ##\n"+
 "##                                                                                                ##\n"+

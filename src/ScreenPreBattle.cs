@@ -34,6 +34,7 @@ public class ScreenPreBattle : TextScreen
 
 
 	public Button playButton;
+	public const int Dir_N = 0, Dir_S = 1, Dir_W = 2, Dir_E = 3;
 
 	public ScreenPreBattle() : base (23)
     {

@@ -10,6 +10,7 @@ public class ScreenPumpkins : TextScreen
   public Color titleColor;
   public Color driftColor;
   public float roadDX;
+  public int amTextWidth = 96, amTextHeight = 30;
   public float fromRoadDX, toRoadDX;
   public bool roadMoveFlag;
   public float roadMoveTime;

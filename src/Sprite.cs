@@ -67,7 +67,7 @@ public class Sprite {
   public bool forceCharWide;
 
   // constructor
-  public Sprite(CS cSprite, float xx, float yy, float zz, bool enable = true) {
+  public Sprite(CS cSprite, float xx = 0, float yy = 0, float zz = 0, bool enable = true) {
     x = xx; y = yy; z = zz;
     x_ = xx; y_ = yy; z_ = zz;
     crX = xx; crY = yy; crZ = zz;
@@ -163,7 +163,7 @@ public class Sprite {
     ts = Globals.frameStartTime;
   }
 
-  public void SetBlink(Color c, float delay) {
+  public void SetBlink(Color c, float delay = 0.3f) {
     blinkColor = c;
     blinkTime = Globals.frameStartTime + delay;
   }

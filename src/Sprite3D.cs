@@ -13,6 +13,7 @@ public class Sprite3D
 	public static uint FLAG_ANIM = 2u;
 	public static uint FLAG_ELUMINATED = 4u;
 	public static uint FLAG_CAPTION = 8u;
+	public const int LIGHT_MODE_GROUND = 10;
 
 	public List<Vector3> points = new List<Vector3>();
 	public List<Vector3> pointsView = new List<Vector3>();
@@ -85,7 +86,7 @@ public class Sprite3D
 	
 
 	
-	public Sprite3D(float xx, float yy, float zz)
+	public Sprite3D(float xx = 0, float yy = 0, float zz = 0)
 	{	
 		x = xx;
 		y = yy;
@@ -160,7 +161,7 @@ public class Sprite3D
 		captionDY.Add(dy);
 	}
 	
-	public void GenerateSphere(int count, float rx, float ry, float rz, string codeStr, Color color, bool isWide, int funny=0)
+	public void GenerateSphere(int count, float rx, float ry, float rz, string codeStr, Color color, bool isWide=false, int funny=0)
 	{
 		float pi = Mathf.PI;
 		float golden_angle = pi * (Mathf.Sqrt(5) - 1);

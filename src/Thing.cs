@@ -1,16 +1,9 @@
 using UnityEngine;
-using static Shaman;
-using static Walls;
-using static Mobes;
 using static Globals;
-using static Generator;
 using static Sprite;
-using static Loc;
-using static Artefacts;
 
 using System.Collections.Generic;
 using System;
-using static Door;
 
 //================================================================================================================================
 

@@ -1,9 +1,7 @@
-using RTEngine;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using Ben;
 
 public class XyCombDice {
     public CubeSize size;
