@@ -44,6 +44,7 @@ public class GameHost
     {
         Screen.width = COLS * Globals.CHAR_WIDTH_SCREEN;
         Screen.height = ROWS * Globals.CHAR_HEIGHT_SCREEN;
+        Application.isQuitting = false;
         SetClock();
         sceneObject = new GameObject("GameMain");
         main = sceneObject.AddComponent<GameMain>();
@@ -56,7 +57,7 @@ public class GameHost
     public static void ApplySetting(GameMain gm, string name, string value)
     {
         FieldInfo f = typeof(GameMain).GetField(name, BindingFlags.Public | BindingFlags.Instance);
-        if (f == null) throw new ArgumentException("GameMain has no public field '" + name + "'");
+        if (f == null) throw new ArgumentException("GameMain has no public field '" + name + "'", "setting");
         object v;
         if (f.FieldType == typeof(bool)) v = value == null || value == "" || value == "1" || value.ToLowerInvariant() == "true";
         else v = Convert.ChangeType(value, f.FieldType, CultureInfo.InvariantCulture);

@@ -53,7 +53,15 @@ Script, one command a line (# starts a comment):
         host.fps = fps;
         host.sceneSettings = settings;
         TextReader input = script == null ? Console.In : new StreamReader(script);
-        host.Start();
+        try
+        {
+            host.Start();
+        }
+        catch (ArgumentException e) when (e.ParamName == "setting")
+        {
+            Console.Error.WriteLine(e.Message);
+            return 2;
+        }
         host.RunScript(input);
         host.Shutdown();
         return 0;

@@ -14,7 +14,7 @@ public class GameMain : MonoBehaviour
     public bool disableExtraButton;
     public bool prettyJSON;
 
-    public Controls controls;
+    Controls controls;
 
     public static readonly string[] SOUND_NAMES = {
         "antena1", "appear", "appear2", "appear3", "arkanoid_0", "arkanoid_2", "beep1", "beep4", "bomb_expl", "bomb_start",
