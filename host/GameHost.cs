@@ -21,6 +21,8 @@ public class GameHost
 
     public float fps = 60f;
     public int frame;
+    /// <summary>Exceptions thrown from Update so far (logged to stderr, as Unity logs them).</summary>
+    public int errors;
     public GameObject sceneObject;
     public GameMain main;
     public TextWriter output = Console.Out;
@@ -80,7 +82,9 @@ public class GameHost
         if (Quitting) return;
         SetClock();
         InputSystem.Update();
-        main.SendMessage("Update");
+        // Unity logs an exception thrown from Update and goes on with the next frame.
+        try { main.SendMessage("Update"); }
+        catch (Exception e) { errors++; Console.Error.WriteLine(e); }
         frame++;
     }
 

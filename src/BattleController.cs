@@ -369,6 +369,21 @@ public class BattleController
             return;
         }
 
+        // With no boss left (a callback may resume the battle between waves) the timeline runs on
+        // to the next wave at once.
+        if (bosses.Count == 0)
+        {
+            if (StepProg(false))
+            {
+                return;
+            }
+            if (!tutorialFlag && IsProgComplete() && bosses.Count == 0)
+            {
+                LocationComplete(true);
+                return;
+            }
+        }
+
         ExpireCovers();
 
         if (order.Count == 0)

@@ -42,6 +42,7 @@ public class FlyToReses {
     public void AddToReses() {
         for (int i = 0; i < this.deadBosses.Count; i++) {
             Schematic.AddSchematicsRes(this.deadBosses[i].resSet);
+            Globals.reses.AddSet(this.deadBosses[i].resSet);
         }
         this.deadBosses.Clear();
         Globals.curScreen.battleController.ComposePrintOrder();

@@ -520,6 +520,10 @@ public class ControlsInput : Controls.IActionMapActions
                 Globals.fontGlowAmount = 3;
                 Globals.chrRender.ResetPools();
             }
+            if (Keyboard.current[Key.F12].isPressed)
+            {
+                OffscreenRendererSRGB.Capture("screen", Screen.width, Screen.height);
+            }
         }
     }
 }

@@ -13,6 +13,13 @@ public class GameMain : MonoBehaviour
     public bool disableEditor;
     public bool disableExtraButton;
     public bool prettyJSON;
+    // The screen opened after the load instead of the intro (0: the intro), as a scene recording one
+    // part sets it: 4 ScreenShow, 10 ScreenGrass, 18 ScreenMap, 24 ScreenPlanet, 27 ScreenPumpkins...
+    public int startScreen;
+    // The scene that screen plays: ScreenShow.InitShowOff(1-10), ScreenPumpkins.StartShow0-6.
+    public int startShow;
+    // The 3D point editor (Sprite3D) on the screen shown, 18 or 20: its EnablePlanetEdit.
+    public bool planetEdit;
 
     Controls controls;
 
@@ -187,8 +194,27 @@ public class GameMain : MonoBehaviour
         Globals.typeBombIcon3D = ((ScreenTypeBomb)Globals.screens[22]).typeBomb.sprt3d;
 
         ((ScreenTitle)Globals.screens[2]).SetupLaunchStep();
-        Globals.ChangeToScreen(20);
-        if (SaveManager.HasValidSave()) ((ScreenIntro)Globals.screens[20]).StartSelectLoadSave();
+        if (startScreen == 4) ((ScreenShow)Globals.screens[4]).InitShowOff(startShow);
+        Globals.ChangeToScreen(startScreen != 0 ? startScreen : 20);
+        if (startScreen == 0 && SaveManager.HasValidSave()) ((ScreenIntro)Globals.screens[20]).StartSelectLoadSave();
+        if (startScreen == 10) ((ScreenGrass)Globals.screens[10]).StartAllScenario();
+        if (startScreen == 27) Globals.CreateDelayCall(Globals.screens[27], "StartShow" + startShow, 0f);
+        if (planetEdit) EnablePlanetEdit();
+    }
+
+    /// <summary>
+    /// The 3D point editor on the world map 18 (its planet) or the intro 20 (the wizard): the keys
+    /// ControlsInput routes on those screens then edit Globals.sprtEditor3D.
+    /// </summary>
+    void EnablePlanetEdit()
+    {
+        if (Globals.curScreenID == 18)
+        {
+            ScreenMap map = (ScreenMap)Globals.screens[18];
+            Globals.sprtEditor3D = map.planet.sprt3D;
+            map.EnablePlanetEdit();
+        }
+        if (Globals.curScreenID == 20) ((ScreenIntro)Globals.screens[20]).EnablePlanetEdit();
     }
 
     /// <summary>

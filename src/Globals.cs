@@ -30,7 +30,7 @@ public static partial class Globals
     public const int DEMO_STATUS_OVER = 4;      // early access over
     public static int demoGameState;            // 0 start, 1 Yana joined, 2 sea complete, 3/4 above
     public static bool SAVE_LOADED;
-    public static int SAVE_LOADED_PLACE;
+    public static int SAVE_LOADED_PLACE = -1;
     public static bool SAVE_LOADED_START_TURN;
     public static bool TITLE_ESCAPE_FLAG;
     public static int firstLaunchStep;

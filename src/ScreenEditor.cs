@@ -1018,6 +1018,9 @@ public class ScreenEditor : TextScreen {
         if (Keyboard.current[Key.F6].isPressed) {
             CreateSpriteByClipboard();
         }
+        if (Keyboard.current[Key.F7].isPressed) {
+            RtfSpriteExporter.SaveCSasRTF(CS.CreateByString(ToString()), curFrame);
+        }
         if (Keyboard.current[Key.RightShift].isPressed) {
             RunShowOff();
         }
@@ -1030,6 +1033,9 @@ public class ScreenEditor : TextScreen {
             D_TOP++;
             SetupFieldLines();
             SetCursorPos();
+        }
+        if (Keyboard.current[Key.Escape].isPressed) {
+            Globals.ChangeToScreen(2);
         }
     }
     public override void CtrlPressScreen(Key key) {

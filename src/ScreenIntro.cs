@@ -339,6 +339,7 @@ public class ScreenIntro: TextScreen {
     public void PushContinue(Button btn) {
         // If there is no usable snapshot the intro falls back to a new game. In either case the
         // intro restarts and the choice buttons are hidden.
+        Globals.SAVE_LOADED=true;
         if(!SaveWorld.ApplySnapshot(SaveManager.Load())) {
             PushNewGame(null);
         }

@@ -55,6 +55,7 @@ public class ScreenInventory : TextScreen
         colorTitle = Globals.HEX2Color("0427bd") * 1.1f;
 
         buttons.Add(new Button(1, "btnBack", 2, 28, 0, 5, 3, 2, 4, PushBack, Key.Escape, 0, true, "Esc#202020;(#808080;X#202020;)", false, true));
+        buttons.Add(new Button(1, "btnPrint", 2, 2, 0, 5, 3, 2, 4, PushPrint, Key.P, 0, true, "P", false, true));
 
         buttons.Add(new Button(Globals.cSprites.cs["ButtonDoubleLeft1"], 25, 26, 0, PushPetsLeft, Key.Home));
         buttons.Add(new Button(Globals.cSprites.cs["ButtonDoubleRight1"], 91, 26, 0, PushPetsRight, Key.End));

@@ -796,6 +796,10 @@ public class ScreenPlanet : TextScreen{
                 ShowHint2();
                 return;
             }
+            // The last map hint (start combat) ends the map tutorial.
+            if(tutHintFlag && tutHintID == 5){
+                NextTutHint();
+            }
             Globals.preBattleToScreenID = Globals.SCREEN_BATTLESEA;
             Globals.preBattleFrom = Globals.SCREEN_PLANET;
             Globals.ChangeToScreen(Globals.SCREEN_HEROSELECT);
@@ -959,6 +963,7 @@ public class ScreenPlanet : TextScreen{
 
     public void MiniDialogCallback(string id){
         Debug.Log("Call: "+id);
+        AutoSave.MarkDirty();
         switch(id){
             case "GET_START_BONUS":
                 Globals.miniDialogFlags["START_BONUS_GOT"] = true;
@@ -2087,6 +2092,7 @@ public class ScreenPlanet : TextScreen{
         if(id < 0){
             return;
         }
+        foreach(string f in Globals.completeResetFlags) Globals.miniDialogFlags[f] = false;
         if(openNewLocs){
             // Records which locations were unlocked before this completion. Only the ones that
             // became unlocked after EnableBattleLocation go into newLocationList to blink.
@@ -2165,6 +2171,8 @@ public class ScreenPlanet : TextScreen{
         curZoneCursorBlinkState = 3;
         Globals.mapEditor.MakeAllFramesUnLit(sprt3D);
         Globals.mapEditor.MakeAllRoadsUnLit(sprt3D);
+        // A move to another location is a new visit: the once-per-visit flags open again.
+        if(id != cursorZoneID) foreach(string f in Globals.visitResetFlags) Globals.miniDialogFlags[f] = false;
         cursorZoneID = id;
         // Neighbour cycling restarts from the first connection of the new location.
         dirLocConnectionID = 0;

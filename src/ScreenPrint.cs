@@ -399,6 +399,7 @@ public class ScreenPrint:TextScreen{
 	/// one. Pets are bound to heroList[0], which must be a HeroCharacter.
 	/// </summary>
 	public void CreateThing(){
+		AutoSave.MarkDirty();
 		if(selectedSch.category==5){//MESH
 			Globals.heroList.Add((Hero)HeroMesh.Create(selectedSch.heroType,Globals.screens[12],null,null));
 			Globals.petsMeshesSubList.Add(Globals.heroList[Globals.heroList.Count-1]);

@@ -197,6 +197,7 @@ public class ScreenShopInside : TextScreen {
                 if (curSlotID == 2) { Globals.cartridgeList.Add(new Cartridge(2)); }
 
                 Globals.miniDialogFlags["__cartridge_shop_" + curSlotID.ToString()] = true;
+                AutoSave.MarkDirty();
 
                 string ss = "+ " + Globals.S("sn4");
                 // Centres the caption over the slot, just above it. For slot 1 of slotRects3 (x

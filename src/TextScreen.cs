@@ -447,6 +447,7 @@ public class TextScreen
     /// </summary>
     public void OnLNGChange()
     {
+        Globals.cSprites.SwitchLocal(Globals.curLNG);
         foreach(int k in Globals.screens.Keys)
         {
             for (int j = 0; j < Globals.screens[k].buttons.Count; j++) Globals.screens[k].buttons[j].OnLNGChange();

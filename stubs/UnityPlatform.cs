@@ -42,9 +42,10 @@ namespace UnityEngine
             set { persistentPath = value; }
         }
 
+        // Default <current dir>/Assets, as in Unity's editor (the project folder is the working folder).
         public static string dataPath
         {
-            get { return dataDir ?? Directory.GetCurrentDirectory(); }
+            get { return dataDir ?? Path.Combine(Directory.GetCurrentDirectory(), "Assets"); }
             set { dataDir = value; }
         }
 

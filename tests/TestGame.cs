@@ -5,8 +5,6 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 /// <summary>
 /// Boots the game through the host's start (the same path Program.cs takes), in a fresh data folder.
 /// The game keeps its state in statics, as under Unity, where one process plays one game, so a test
