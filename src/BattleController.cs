@@ -1711,7 +1711,8 @@ public class BattleController
         {
             return -1;
         }
-        int line = Mathf.RoundToInt(menuY - y);
+        // A click inside the cell of row menuY - i arrives as a y between that row and the next.
+        int line = Mathf.FloorToInt(menuY + 1f - y);
         if (line < 0 || line >= menuLines)
         {
             return -1;

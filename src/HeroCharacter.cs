@@ -205,7 +205,7 @@ public class HeroCharacter : Hero
 		int pcBlock			= 0;
 
 		if(modShield)
-			pcBlock				= Calc.CalcShieldCoverBlock(this, cartridge);
+			pcBlock				= Calc.CalcShieldCoverBlock(this, shieldingCartridge);
 		else if((cartridge != null) && (cartridge.category == 0))
 			pcBlock				= Calc.CalcShieldBlock(this, cartridge);
 

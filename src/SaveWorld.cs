@@ -280,8 +280,8 @@ public static class SaveWorld
 		}
 		data.miniDialogFlags = miniDialogState;
 
-		// Decides which screen the game resumes on. Only a battle screen, or screens 2 and 21
-		// opened from a battle, keep curScreenID; every other case resumes at 0.
+		// Decides which screen the game resumes on. A battle screen keeps curScreenID, screens 2
+		// and 21 opened from a battle resume in that battle (consoleFrom); every other case at 0.
 		if (Globals.curScreen.battleController != null) {
 			data.curPlace = Globals.curScreenID;
 		} else if (Globals.curScreen.ID == 2 || Globals.curScreen.ID == 21) {
@@ -290,7 +290,7 @@ public static class SaveWorld
 				// opened from a battle screen.
 				if (Globals.menuFrom >= 0 && Globals.screens[Globals.menuFrom].ID == 21) {
 					if (Globals.consoleFrom >= 0 && Globals.screens[Globals.consoleFrom].battleController != null) {
-						data.curPlace = Globals.curScreenID; // in battle
+						data.curPlace = Globals.consoleFrom; // in battle
 					} else {
 						data.curPlace = 0; // remnant Worker - go to Worldmap
 					}
@@ -299,7 +299,7 @@ public static class SaveWorld
 				}
 			} else { // Globals.curScreen.ID == 21 - Remnant Main Screen
 				if (Globals.consoleFrom >= 0 && Globals.screens[Globals.consoleFrom].battleController != null) {
-					data.curPlace = Globals.curScreenID; // in battle, starts prepared battle
+					data.curPlace = Globals.consoleFrom; // in battle, starts prepared battle
 				} else {
 					data.curPlace = 0; // remnant Main Screen - go to Worldmap
 				}

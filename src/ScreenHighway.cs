@@ -21,12 +21,12 @@ public class ScreenHighway : TextScreen
 
 	public ScreenHighway() : base(11)
     {
-		//some GUI
-		hintWin1=new InfoWindow(this, 0,		23,25,-2 ,40, 16, "hintDrone",new CallbackWindow(EndHint1), null, 2,2);
-		hintWin1.AddArrow(2, 66, 26, -2);
 		//console button
 		buttons.Add(new Button(1, "btnConsole", 94, 29, 0, 5, 3, 1, 4,
 			new CallbackPuchButton(PushConsole), Key.Y, 8, true, "(#A0A0A0;Y#007000;)"));
+		//some GUI
+		hintWin1=new InfoWindow(this, 0,		23,25,-2 ,40, 16, "hintDrone",new CallbackWindow(EndHint1), null, 2,2);
+		hintWin1.AddArrow(2, 66, 26, -2);
 		//effects
 		backEffect = new BackEffect(3, "-:-:-:*+g&@W");
 		fire = new Fire(96, 30, 0, 29, 5, false);

@@ -789,6 +789,8 @@ public class ScreenPlanet : TextScreen{
             return;
         }
         string loc = Globals.mapEditor.locations[cursorZoneID].strRes;
+        // Visiting a battle opens the once-per-visit offers again ("Come back after your next battle").
+        if(Globals.mapEditor.locations[cursorZoneID].isBattle && !IsAllHeroDead()) foreach(string f in Globals.visitResetFlags) Globals.miniDialogFlags[f] = false;
         AutoSave.ForceSave();
         if(loc == "locnameSea"){
             // Battles cannot start with every hero at 0 HP; a hint is shown instead.
@@ -2171,8 +2173,6 @@ public class ScreenPlanet : TextScreen{
         curZoneCursorBlinkState = 3;
         Globals.mapEditor.MakeAllFramesUnLit(sprt3D);
         Globals.mapEditor.MakeAllRoadsUnLit(sprt3D);
-        // A move to another location is a new visit: the once-per-visit flags open again.
-        if(id != cursorZoneID) foreach(string f in Globals.visitResetFlags) Globals.miniDialogFlags[f] = false;
         cursorZoneID = id;
         // Neighbour cycling restarts from the first connection of the new location.
         dirLocConnectionID = 0;

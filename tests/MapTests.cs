@@ -102,6 +102,21 @@ public static class MapPlay
     }
 
     /// <summary>
+    /// The highway fight: the cartridge screen (23) comes first, even with no cartridge to
+    /// assign, and its Play starts the battle, which is won.
+    /// </summary>
+    public static void WinHighway(GameHost host)
+    {
+        host.Press(Key.Space);
+        TestGame.WaitForScreen(host, Globals.SCREEN_HEROSELECT);
+        host.Wait(1f);
+        host.Press(Key.Space);
+        TestGame.WaitForScreen(host, Globals.SCREEN_BATTLEHIGHWAY);
+        host.Wait(1f);
+        WinBattle(host);
+    }
+
+    /// <summary>
     /// New game to the map with the sea won. In the sea battle Yana joins the party
     /// (GameMain.CreateHeroesAndThingsForDemo, called by the battle's first wave).
     /// </summary>
@@ -173,7 +188,6 @@ public class MapTests
         host.Wait(2f);
         Assert.Equal(start, planet.cursorZoneID);
         Assert.True(MapPlay.Shows(host, "The landing site. Supplies were"));
-        MapPlay.WaitFor(host, "Press Enter to open");
 
         // Space opens the location: its mini dialog offers the start bonus.
         MapPlay.Open(host);
@@ -366,10 +380,7 @@ public class MapTests
     {
         GameHost host = MapPlay.ToMapAfterSea();
         MapPlay.TravelTo(host, "locnameHighway");
-        host.Press(Key.Space);
-        TestGame.WaitForScreen(host, Globals.SCREEN_BATTLEHIGHWAY);
-        host.Wait(1f);
-        MapPlay.WinBattle(host);
+        MapPlay.WinHighway(host);
 
         MapPlay.TravelTo(host, "locnameCartridge2");
         MapPlay.Open(host);
@@ -507,10 +518,7 @@ public class MapTests
     {
         GameHost host = MapPlay.ToMapAfterSea();
         MapPlay.TravelTo(host, "locnameHighway");
-        host.Press(Key.Space);
-        TestGame.WaitForScreen(host, Globals.SCREEN_BATTLEHIGHWAY);
-        host.Wait(1f);
-        MapPlay.WinBattle(host);
+        MapPlay.WinHighway(host);
         MapPlay.TravelTo(host, "locnameForest");
         // The forest battle won, as the battle's end does it: the location completes.
         MapPlay.Planet.MakeCompleteLocation(MapPlay.Planet.cursorZoneID);
@@ -525,15 +533,17 @@ public class MapTests
         // The map is stopped: its keys move nothing.
         int at = MapPlay.Planet.cursorZoneID;
         host.Press(Key.Q);
-        host.Press(Key.Space);
+        host.Press(Key.Enter);
         host.Wait(1.5f);
         Assert.Equal(at, MapPlay.Planet.cursorZoneID);
         Assert.Equal(Globals.SCREEN_PLANET, Globals.curScreenID);
-        TestGame.ClickText(host, "Feedback");
+        // The page's buttons take the key cursor: Enter pressed the highlighted one, the feedback
+        // form; the mouse presses the others.
+        Assert.Single(Application.openedURLs);
+        Assert.Contains("docs.google.com/forms", Application.openedURLs[0]);
         TestGame.ClickText(host, "Wishlist");
         host.Wait(0.5f);
         Assert.Equal(2, Application.openedURLs.Count);
-        Assert.Contains("docs.google.com/forms", Application.openedURLs[0]);
         Assert.Contains("store.steampowered.com", Application.openedURLs[1]);
         TestGame.ClickText(host, "Quit");
         host.Wait(0.5f);

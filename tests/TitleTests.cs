@@ -149,11 +149,11 @@ public class TitleTests
             host.Press(Key.Enter);
             Assert.Equal(1, Globals.firstLaunchStep);
             host.Wait(0.5f);
-            // The glow step shows the pluses of the amount chosen; right is one more.
-            Assert.Contains("++", host.ScreenText());
+            // The glow step shows the pluses of the amount chosen, above Proceed; right is one more.
+            Assert.Equal("++", host.ScreenText().Split('\n')[16].Substring(67, 2));
             host.Press(Key.RightArrow);
             Assert.Equal(1, Globals.fontGlowAmount);
-            Assert.Contains("+++", host.ScreenText());
+            Assert.Equal("+++", host.ScreenText().Split('\n')[16].Substring(67, 3));
             host.Press(Key.Enter);
             Assert.Equal(2, Globals.firstLaunchStep);
             TestGame.WaitFor(host, "Играть");
@@ -190,10 +190,9 @@ public class TitleTests
         Assert.Equal("ru", Globals.curLNG);
         host.Press(Key.K);
         Assert.Equal("en", Globals.curLNG);
-        // Enter held over two frames passes the language step only: the glow step's Proceed waits.
-        host.Hold(Key.Enter);
-        host.Frame();
-        host.Release(Key.Enter);
+        // A second Enter straight after the first passes the language step only: the glow step's
+        // Proceed waits 0.2 s.
+        host.Press(Key.Enter);
         host.Press(Key.Enter);
         Assert.Equal(1, Globals.firstLaunchStep);
         // The glow wraps both ways: 2, 3, then round to 1.
