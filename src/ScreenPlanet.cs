@@ -488,6 +488,8 @@ public class ScreenPlanet : TextScreen{
             if(curMini == mini2){
                 Globals.miniDialogFlags["XYCOMB_VISITED_LOC_2"] = true;
             }
+            // The map was entered before this call; a won game blocks Visit until the next visit.
+            locShowVisitButton = false;
             // A prize is paid when the wins for the current stage reach that stage's limit. The
             // win counter then resets for the next stage.
             if(curMini.wins >= curMini.stageLimits[curMini.stage]){
