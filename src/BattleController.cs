@@ -481,6 +481,7 @@ public class BattleController
             bosses[i].showReadyCursor = false;
         }
         turnCount++;
+        AutoSave.MarkDirty();
 
         if (tutWaitEndTurnFlag)
         {

@@ -148,7 +148,7 @@ public class ScreenSea : TextScreen
         // The code below uses heroes[1] and expects the joining hero there. That holds only if
         // heroes held exactly one entry before this add, and it needs heroSubList to have at least
         // two.
-        heroes.Add(Globals.heroSubList[1]);
+        if (heroes.IndexOf(Globals.heroSubList[1]) < 0) heroes.Add(Globals.heroSubList[1]);
         PING.SelectHeroesCurrentPing(battleController);
         PING.RefreshHeroes(battleController);
 

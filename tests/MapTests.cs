@@ -126,7 +126,8 @@ public static class MapPlay
         StartBonusAndFirstFight(host);
         Globals.main.CreateHeroesAndThingsForDemo();
         WinBattle(host);
-        // The hint shown once after the first sea win.
+        // The hint shown once after the first sea win; Enter closes it.
+        WaitFor(host, "New locations are open!");
         host.Press(Key.Enter);
         host.Wait(0.5f);
         return host;
@@ -255,8 +256,8 @@ public class MapTests
         host.Press(Key.PageDown);
         Assert.Equal(q, planet.overCursorZoneID);
 
-        // Locked places are skipped: from the Highway's side the Forest stays closed until the
-        // Highway is won.
+        // Locked places are skipped: beyond the Highway the places stay closed until it is won, and
+        // E passes over them.
         MapPlay.TravelTo(host, "locnameHighway");
         Assert.Equal(0, Globals.mapEditor.locations[MapPlay.Loc("locnameCartridge2")].state);
         for (int i = 0; i < 4; i++)
@@ -268,7 +269,7 @@ public class MapTests
     });
 
     [Fact]
-    public void TheStartCrateGivesTheSeaBonusOnceAndTheCartridgeScreenAssignsIt() => Isolated.Run(() =>
+    public void TheTowerTakesABlasterTheCrateGivesTheSeaBonusOnceAndTheCartridgeScreenAssignsIt() => Isolated.Run(() =>
     {
         GameHost host = MapPlay.ToMapAfterSea();
         // The tower trades Misha's blaster away, so Misha goes to the next battle empty-handed.
@@ -357,8 +358,10 @@ public class MapTests
         Assert.Equal(0.15f, Globals.BUFF_ping_value);
         Assert.False(Globals.BUFF_accuracy || Globals.BUFF_exp);
         Assert.False(MapPlay.Shows(host, "Reflex course") || MapPlay.Shows(host, "Shooting course"));
-        host.Press(Key.Escape);
+        // A click on the globe, right of the panel, returns to it.
+        host.Click(70, 15);
         host.Wait(1f);
+        Assert.True(MapPlay.Planet.ON_MAP);
 
         // Data centre 1: the plasma grenade and its schematic, once.
         MapPlay.TravelTo(host, "locnameTXT1");
@@ -422,7 +425,7 @@ public class MapTests
     });
 
     [Fact]
-    public void TheSwapShopTradesTwoIdenticalItemsForACartridgeAndTheOtherShopsAreClosed() => Isolated.Run(() =>
+    public void TheSwapShopTradesTwoIdenticalItemsForACartridgeTheOtherShopsAreClosedAndTheTowerWantsABlaster() => Isolated.Run(() =>
     {
         GameHost host = MapPlay.ToMapAfterSea();
         MapPlay.TravelTo(host, "locnameShops");
@@ -465,6 +468,21 @@ public class MapTests
         TestGame.WaitForScreen(host, Globals.SCREEN_SHOP);
         host.Press(Key.Escape);
         TestGame.WaitForScreen(host, Globals.SCREEN_PLANET);
+
+        // With no blaster left, the tower's trader refuses, and the trade stays on offer.
+        host.Press(Key.Escape);
+        host.Wait(1f);
+        MapPlay.TravelTo(host, "locnameCartridge1");
+        MapPlay.Open(host);
+        host.Press(Key.Enter);
+        host.Wait(1f);
+        MapPlay.WaitFor(host, "Give a blaster");
+        host.Press(Key.Enter);
+        MapPlay.WaitFor(host, "blaster to trade", 2f);
+        Assert.False(Globals.miniDialogFlags["TOWER_GOT"]);
+        Assert.DoesNotContain(Globals.schematicsHave, s => s.nameRes == "thngInjectorAtomic");
+        host.Wait(3f);
+        MapPlay.WaitFor(host, "Give a blaster");
     });
 
     [Fact]
@@ -520,16 +538,22 @@ public class MapTests
         MapPlay.TravelTo(host, "locnameHighway");
         MapPlay.WinHighway(host);
         MapPlay.TravelTo(host, "locnameForest");
-        // The forest battle won, as the battle's end does it: the location completes.
-        MapPlay.Planet.MakeCompleteLocation(MapPlay.Planet.cursorZoneID);
-        host.Wait(0.3f);
+        host.Press(Key.Space);
+        TestGame.WaitForScreen(host, Globals.SCREEN_HEROSELECT);
+        host.Press(Key.Space);
+        TestGame.WaitForScreen(host, Globals.SCREEN_BATTLEFOREST);
+        host.Wait(1f);
+        // The forest battle won (see WinBattle): back on the map, the demo is over.
+        Globals.curScreen.battleController.LocationComplete(true);
+        TestGame.WaitForScreen(host, Globals.SCREEN_PLANET);
+        host.Frames(2);
         Assert.Equal(Globals.DEMO_STATUS_WISHLIST, Globals.demoGameState);
-        Assert.False(MapPlay.Shows(host, "This is the end of the demo."));
+        Assert.False(MapPlay.Shows(host, "The end of the demo."));
         host.Wait(4f);
         Assert.True(MapPlay.Shows(host, "Play test is over"));
-        Assert.True(MapPlay.Shows(host, "This is the end of the demo."));
+        Assert.True(MapPlay.Shows(host, "The end of the demo."));
         Assert.True(MapPlay.Shows(host, "Demo Version"));
-        foreach (string b in new[] { "Feedback", "Wishlist", "News", "Quit" }) Assert.True(MapPlay.Shows(host, b), b);
+        foreach (string b in new[] { "Feedback", "Wishlist", "News", "Quit" }) MapPlay.WaitFor(host, b, 1f);
         // The map is stopped: its keys move nothing.
         int at = MapPlay.Planet.cursorZoneID;
         host.Press(Key.Q);
@@ -541,10 +565,12 @@ public class MapTests
         // form; the mouse presses the others.
         Assert.Single(Application.openedURLs);
         Assert.Contains("docs.google.com/forms", Application.openedURLs[0]);
+        MapPlay.WaitFor(host, "Wishlist");
         TestGame.ClickText(host, "Wishlist");
         host.Wait(0.5f);
         Assert.Equal(2, Application.openedURLs.Count);
         Assert.Contains("store.steampowered.com", Application.openedURLs[1]);
+        MapPlay.WaitFor(host, "Quit");
         TestGame.ClickText(host, "Quit");
         host.Wait(0.5f);
         Assert.True(host.Quitting);
