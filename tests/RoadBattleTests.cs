@@ -57,6 +57,7 @@ public static class RoadPlay
     public static void ShootUntilMap(GameHost host, float seconds, Action<BattleController> onFrame = null)
     {
         BattleController bc = Battle;
+        int reading = 0;
         for (int i = 0; i < (int)(seconds * host.fps) && Globals.curScreenID != Globals.SCREEN_PLANET; i++)
         {
             if (onFrame != null) onFrame(bc);
@@ -65,12 +66,13 @@ public static class RoadPlay
                 host.Press(Key.Digit1);
                 host.Press(Key.Enter);
             }
-            else if (Globals.narrativeDialogStarted || Globals.curScreen.modalInfoWindowActivated)
+            // A bubble or hint types its text out: it is read for 2.5 s, then Enter.
+            if (Globals.narrativeDialogStarted || Globals.curScreen.modalInfoWindowActivated) reading++;
+            else reading = 0;
+            if (reading == (int)(2.5f * host.fps))
             {
-                // Read first: the bubble types its text out.
-                host.Wait(2.5f);
-                if (onFrame != null) onFrame(bc);
                 host.Press(Key.Enter);
+                reading = 0;
             }
             host.Frame();
         }
