@@ -668,6 +668,7 @@ public class BattleController
         }
 
         ResetBattle();
+        AutoSave.MarkDirty();
 
         Globals.ChangeToScreen(Globals.SCREEN_PLANET);
         Globals.StartZCUT(10);
@@ -706,6 +707,7 @@ public class BattleController
                 }
             }
         }
+        AutoSave.MarkDirty();
 
         Globals.ChangeToScreen(Globals.SCREEN_PLANET);
         Globals.StartZCUT(10);

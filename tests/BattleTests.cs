@@ -5,7 +5,7 @@ using Xunit;
 
 /// <summary>
 /// Battles as a player plays them: the tutorial from a new game and the sea from the world map.
-/// The host runs at 20 frames a second, so a battle's game time passes in few frames.
+/// The host runs at 10 frames a second, so a battle's game time passes in few frames.
 /// </summary>
 public static class BattlePlay
 {
@@ -17,9 +17,13 @@ public static class BattlePlay
     /// <summary>Texts looked for on every frame the helpers below play, and those seen.</summary>
     public static List<string> watch = new List<string>(), seen = new List<string>();
 
+    /// <summary>Run after each of those frames when set.</summary>
+    public static System.Action onFrame;
+
     public static void Frame(GameHost host)
     {
         host.Frame();
+        if (onFrame != null) onFrame();
         foreach (string s in watch) if (!seen.Contains(s) && MapPlay.Shows(host, s)) seen.Add(s);
     }
 
@@ -102,6 +106,23 @@ public static class BattlePlay
     }
 
     public static string Text(GameHost host) { return host.ScreenText(); }
+
+    /// <summary>How far the save file has a location completed (the save is written by a thread).</summary>
+    public static int SavedCompleted(int loc)
+    {
+        string path = System.IO.Path.Combine(Application.persistentDataPath, "save_slot_0.json");
+        int completed = -1;
+        for (int i = 0; i < 40 && completed != 100; i++)
+        {
+            if (System.IO.File.Exists(path))
+            {
+                using (var doc = System.Text.Json.JsonDocument.Parse(System.IO.File.ReadAllText(path)))
+                    completed = doc.RootElement.GetProperty("locationCompleted")[loc].GetInt32();
+            }
+            if (completed != 100) System.Threading.Thread.Sleep(50);
+        }
+        return completed;
+    }
 }
 
 // The tutorial (30) from a new game.
@@ -144,12 +165,33 @@ public class TutorialTests
         List<string> seen = new List<string>();
         string[] texts = { "Now choose the group of hairs", "Select the blaster", "Shoot the hair", "Select the plasma grenade again",
             "Throw it at the target shown", "Attack the beard", "Attack once more", "Enough! I retreat" };
+        bool wrongTarget = false;
         for (int i = 0; i < 200 * host.fps && Globals.curScreenID == 30; i++)
         {
             if (i % 10 == 0) host.Press(Key.Enter);
             else host.Frame();
             foreach (string s in texts) if (!seen.Contains(s) && MapPlay.Shows(host, s)) seen.Add(s);
+
+            // The grenade must go to the target shown: another boss is refused, and so is a skip.
+            if (!wrongTarget && seen.Contains("Throw it at the target shown") && bc.turnMode == 0
+                && bc.tutorialMode == BattleTutorialMode.SelectAction && !bc.tutBlockInput)
+            {
+                wrongTarget = true;
+                ping = BattlePlay.Misha.currentPing;
+                host.Press(Key.K);
+                host.Press(Key.Digit1);
+                Assert.Same(bc.bosses[bc.tutShouldBossID], bc.selBoss);
+                host.Press(Key.RightArrow);
+                Assert.NotSame(bc.bosses[bc.tutShouldBossID], bc.selBoss);
+                host.Press(Key.Enter);
+                host.Wait(0.5f);
+                Assert.Equal(0, bc.turnMode);
+                Assert.Equal(ping, BattlePlay.Misha.currentPing);
+                host.Press(Key.LeftArrow);
+                Assert.Same(bc.bosses[bc.tutShouldBossID], bc.selBoss);
+            }
         }
+        Assert.True(wrongTarget);
         Assert.Equal(texts, seen.ToArray());
         Assert.Equal(Globals.SCREEN_PLANET, Globals.curScreenID);
 
@@ -164,6 +206,7 @@ public class TutorialTests
         AutoSave.ForceSave();
         host.Wait(1f);
         Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, "save_slot_0.json")));
+        Assert.Equal(0, host.errors);
     });
 }
 
@@ -180,8 +223,15 @@ public class SeaBattleTests
         Assert.Contains("Sea (0%)", BattlePlay.Text(host));
 
         // Wave after wave, every boss left with 1 HP before the shot: the hints and dialogs of the
-        // battle come on the way and are closed with Enter.
+        // battle come on the way and are closed with Enter. An autosave comes while the won
+        // battle is still on screen.
+        bool saved = false;
+        BattlePlay.onFrame = () =>
+        {
+            if (!saved && Globals.miniDialogFlags["SEA_COMPLETE"]) { AutoSave.ForceSave(); saved = true; }
+        };
         BattlePlay.ShootUntil(host, () => Globals.curScreenID != Globals.SCREEN_BATTLESEA);
+        Assert.True(saved);
         TestGame.WaitForScreen(host, Globals.SCREEN_PLANET);
 
         Assert.True(Globals.miniDialogFlags["SEA_COMPLETE"]);
@@ -190,6 +240,10 @@ public class SeaBattleTests
         foreach (int n in closed) Assert.True(Globals.mapEditor.locations[n].state > 0);
         // The battle is over: no boss left, the timeline at its end.
         Assert.Empty(BattlePlay.Sea.bosses);
+        // The next autosave keeps the won location.
+        host.Wait(6f);
+        Assert.Equal(100, BattlePlay.SavedCompleted(sea));
+        Assert.Equal(0, host.errors);
     });
 
     [Fact]
@@ -222,6 +276,7 @@ public class SeaBattleTests
         Assert.Null(printed.ownerHero);
         Assert.Equal(0, blaster.resCurCount);
         Assert.Contains("+Short blaster", BattlePlay.seen);
+        Assert.Equal(0, host.errors);
     });
 
     [Fact]
@@ -256,6 +311,7 @@ public class SeaBattleTests
         Assert.True(BattlePlay.PlayerTurn(host));
         Assert.Equal(2, BattlePlay.Sea.heroes.Count);
         Assert.Single(BattlePlay.Bc.order.FindAll(o => o.hero == BattlePlay.Yana));
+        Assert.Equal(0, host.errors);
     });
 
     [Fact]
@@ -264,6 +320,14 @@ public class SeaBattleTests
         GameHost host = BattlePlay.ToSea();
         Hero misha = BattlePlay.Misha;
         Assert.Equal(1, misha.level);
+        Assert.Equal(0, misha.exp);
+        // The first bubble, killed by Misha: its full HP as experience, whatever HP it had left.
+        int bubbleHP = BattlePlay.Bc.bosses[0].maxHP;
+        BattlePlay.ShootUntil(host, () => Globals.heroSubList.Count > 1);
+        Assert.Equal(bubbleHP, misha.exp);
+        Assert.Equal(1, misha.level);
+
+        // One point short of the next level, the next hit levels up.
         misha.exp = misha.GetNextExp() - 1;
         int points = misha.upgradePoints;
         BattlePlay.watch.Add("Level up!");
@@ -271,6 +335,7 @@ public class SeaBattleTests
         Assert.Equal(2, misha.level);
         Assert.Equal(points + 1, misha.upgradePoints);
         Assert.Contains("Level up!", BattlePlay.seen);
+        Assert.Equal(0, host.errors);
     });
 }
 
@@ -322,6 +387,7 @@ public class BattleRuleTests
         Assert.Equal(250, misha.currentPing);
         Assert.Equal(270, bubble.currentPing);
         Assert.Same(misha, bc.order[0].hero);
+        Assert.Equal(0, host.errors);
     });
 
     [Fact]
@@ -368,6 +434,7 @@ public class BattleRuleTests
         BattlePlay.TurnPlays(host);
         Assert.Equal(1000 - 2 * dmg, bubble.curHP);
         Assert.Contains("Critical!", BattlePlay.seen);
+        Assert.Equal(0, host.errors);
     });
 
     [Fact]
@@ -411,6 +478,7 @@ public class BattleRuleTests
         BattlePlay.TurnPlays(host);
         Assert.Equal(1000 + Calc.CalcSacriShotDamage(bc, misha), bubble.curHP);
         Assert.Equal(misha.sacriPingCost, misha.currentPing);
+        Assert.Equal(0, host.errors);
     });
 
     [Fact]
@@ -456,6 +524,7 @@ public class BattleRuleTests
         Assert.True(misha.curHP > 30);
         Assert.Equal(injector.maxUsesCount - 1, injector.curUsesCount);
         Assert.Equal(ping + injector.pingCost, misha.currentPing);
+        Assert.Equal(0, host.errors);
     });
 
     [Fact]
@@ -503,5 +572,6 @@ public class BattleRuleTests
         BattlePlay.TurnPlays(host);
         Assert.True(bc.order[0].currentPing >= misha.coverTillPing);
         Assert.False(misha.modShield);
+        Assert.Equal(0, host.errors);
     });
 }

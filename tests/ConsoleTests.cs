@@ -48,7 +48,7 @@ public class ConsoleTests
         host.Press(Key.E);
         Assert.Equal(new[] { plasma, bada }, Globals.schematicsOrder[Schematic.schGrenades].ToArray());
         // The head of the column cannot go further up.
-        host.Press(Key.DownArrow);
+        Assert.Equal(1, Console.printCursorRow);
         host.Press(Key.UpArrow);
         host.Wait(0.2f);
         host.Press(Key.Q);
@@ -67,6 +67,7 @@ public class ConsoleTests
         Assert.Equal(Globals.SCREEN_INVENTORY, Globals.curScreenID);
         host.Press(Key.Escape);
         TestGame.WaitForScreen(host, Globals.SCREEN_PLANET);
+        Assert.Equal(0, host.errors);
     });
 
     [Fact]
@@ -144,5 +145,6 @@ public class ConsoleTests
         Assert.Same(boss, bc.bosses[0]);
         Assert.Equal(step, bc.battleProg.curID);
         Assert.Equal(2, BattlePlay.Sea.heroes.Count);
+        Assert.Equal(0, host.errors);
     });
 }
