@@ -496,6 +496,16 @@ public class BattleController
             return;
         }
 
+        // The sea's first boss has fallen (its dust flies into the schematics): the print hint
+        // waits for the player, and its EndHint3 starts the next turn.
+        if (tutorialFirstBoss && bosses.Count == 0 && screen is ScreenSea sea)
+        {
+            tutorialFirstBoss = false;
+            turnMode = 2;
+            sea.hintWin3.Show();
+            return;
+        }
+
         if (StepProg(true))
         {
             return;

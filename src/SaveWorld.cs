@@ -549,6 +549,7 @@ public static class SaveWorld
 		for (int i = 0; i < data.miniDialogFlags.keys.Count; i++) {
 			Globals.miniDialogFlags[data.miniDialogFlags.keys[i]] = data.miniDialogFlags.values[i];
 		}
+		Globals.typeBombActivated = Globals.miniDialogFlags.ContainsKey("DATA_CENTER2_DOWNLOADED") && Globals.miniDialogFlags["DATA_CENTER2_DOWNLOADED"];
 
 		Globals.SAVE_LOADED_PLACE = data.curPlace;
 

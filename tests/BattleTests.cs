@@ -255,8 +255,10 @@ public class SeaBattleTests
         Schematic blaster = Globals.schematicsOrder[Schematic.schBlasters][0];
         Assert.Equal("thngBlasterShort", blaster.nameRes);
 
-        // The first bubble falls; Yana flies in and talks before the battle goes on.
-        BattlePlay.ShootUntil(host, () => Globals.heroSubList.Count > 1);
+        // The first bubble falls; once its print hint is closed, Yana flies in and talks before
+        // the battle goes on.
+        BattlePlay.ShootUntil(host, () => !BattlePlay.Bc.tutorialFirstBoss);
+        host.Press(Key.Enter);
         MapPlay.WaitFor(host, "Need a hand with these bubbles?");
         Assert.Equal(1, Globals.demoGameState);
         Assert.Contains(BattlePlay.Yana, Globals.heroSubList);
@@ -323,7 +325,7 @@ public class SeaBattleTests
         Assert.Equal(0, misha.exp);
         // The first bubble, killed by Misha: its full HP as experience, whatever HP it had left.
         int bubbleHP = BattlePlay.Bc.bosses[0].maxHP;
-        BattlePlay.ShootUntil(host, () => Globals.heroSubList.Count > 1);
+        BattlePlay.ShootUntil(host, () => !BattlePlay.Bc.tutorialFirstBoss);
         Assert.Equal(bubbleHP, misha.exp);
         Assert.Equal(1, misha.level);
 

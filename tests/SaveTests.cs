@@ -163,6 +163,8 @@ public class SaveTests
             // The start bonus, to the sea and into its battle.
             MapPlay.StartBonusAndFirstFight(host);
             host.Wait(4f);
+            // The first bubble outlives these shots, whether they hit or miss.
+            foreach (Boss b in Globals.curScreen.battleController.bosses) b.curHP = 1000;
             // A few turns: Misha's first action (the blaster) on the first target, and the
             // bubbles' answers. Every turn marks the game for the autosave.
             for (int i = 0; i < 4; i++)
