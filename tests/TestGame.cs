@@ -47,9 +47,19 @@ public static class TestGame
         Assert.True(Globals.curScreenID == id, "screen " + id + " not reached; at " + Globals.curScreenID + ":\n" + host.ScreenText());
     }
 
-    /// <summary>Clicks the middle of the first place the screen shows the text.</summary>
+    /// <summary>
+    /// Clicks the button whose caption holds the text (its box, since swaying captions may print
+    /// with a glyph missing), else the middle of the first place the screen shows the text.
+    /// </summary>
     public static void ClickText(GameHost host, string text)
     {
+        Button b = Globals.curScreen.buttons.Find(x => x.enabled && x.strID != null && Globals.strings.data.ContainsKey(x.strID) && Globals.S(x.strID).Contains(text));
+        if (b != null)
+        {
+            float y = b.top + (b.y - b.crY) + 1 - b.rows * 0.5f;
+            host.Click(b.left + (b.x - b.crX) + b.cols * 0.5f, GameHost.ROWS - 0.5f - y);
+            return;
+        }
         string[] rows = host.ScreenText().Split('\n');
         for (int r = 0; r < rows.Length; r++)
         {
