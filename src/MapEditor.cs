@@ -205,6 +205,7 @@ public class MapEditor
             backSpriteID = new List<int>(),
             backFrameID = new List<int>(),
             backFrameIDCodes = new List<int>(),
+            connectID = new int[0],
             normal = center,
             tangent1 = Vector3.zero,
             tangent2 = Vector3.zero,

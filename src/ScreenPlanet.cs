@@ -1323,7 +1323,7 @@ public class ScreenPlanet : TextScreen{
             sprt3D.Update(t,dt,0f,0f,0f,0f,0f,0f,null,0,false,rotQ);
             
             Globals.RenderNextLayer(false,false);
-            sprt3D.DrawCaptions(Globals.mapEditor.locations[cursorZoneID].strRes,true,locSigns); 
+            sprt3D.DrawCaptions(selectedType == SELECT_TYPE_LOCATION ? Globals.mapEditor.locations[cursorZoneID].strRes : "-",true,locSigns); 
             Globals.RenderNextLayer(true,false);
             sprt3Dsmall.Update(t,dt);
             Globals.RenderNextLayer(true,false);
@@ -1343,7 +1343,7 @@ public class ScreenPlanet : TextScreen{
             Globals.RenderNextLayer(true,false);
             sprt3D.Update(t,dt,0f,0f,0f,0f,0f,0f,null,0,false,rotQ);
             Globals.RenderNextLayer(false,false);
-            sprt3D.DrawCaptions(Globals.mapEditor.locations[cursorZoneID].strRes,true,locSigns);
+            sprt3D.DrawCaptions(selectedType == SELECT_TYPE_LOCATION ? Globals.mapEditor.locations[cursorZoneID].strRes : "-",true,locSigns);
         }
         
         // Demo end screen. Button states are forced every frame and the normal map UI below is
@@ -1594,6 +1594,7 @@ public class ScreenPlanet : TextScreen{
         // win is still needed.
         if(
             !IS_FLAG("WAS_ONE_XYCOMB_WIN") 
+            && selectedType == SELECT_TYPE_LOCATION
             && Globals.mapEditor.locations[cursorZoneID].strRes == "locnameForest" 
             && Globals.mapEditor.locations[cursorZoneID].completed >= 100
         ){
@@ -2394,6 +2395,7 @@ public class ScreenPlanet : TextScreen{
             Globals.mapEditor.LoadFromData();
             Globals.mapEditor.CalcNormalsAndBake();
             Globals.mapEditor.ApplyTo3D(sprt3D);
+            cursorZoneID = 0;
         }
         if(Keyboard.current[Key.C].isPressed){
             DISABLE_CURSOR = !DISABLE_CURSOR;

@@ -3172,6 +3172,7 @@ public class ScreenShow : TextScreen
         // All scenes share this handler, so it sets up state for several scenes at once.
         calmarEnterScreenTime = Globals.frameStartTime;
         calmarEnterScreenFlag = true;
+        if (ID != 10) return;
 
         // Dialog
         float t = 0f;

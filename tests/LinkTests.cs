@@ -43,6 +43,18 @@ public class LinkTests
         Assert.DoesNotContain("Crafting Resources", host.ScreenText());
         // The hero's gun shoots the harpy into sand, and the resources panel slides in.
         TestGame.WaitFor(host, "Crafting Resources", 15f);
+        // The hair boss's timeline (scene 10's bubbles and hairs) is not this scene's.
+        host.Wait(25f);
+        Assert.Equal(0, host.errors);
+    });
+
+    [Fact]
+    public void TheHairBossSceneSpeaksItsBubblesToTheLast() => Isolated.Run(() =>
+    {
+        GameHost host = BootTo(4, ("startShow", "10"), ("startScreen", "4"));
+        TestGame.WaitFor(host, Globals.S("msShow1").Substring(0, 8), 8f);
+        TestGame.WaitFor(host, Globals.S("msShow8").Substring(0, 8), 30f);
+        Assert.Equal(0, host.errors);
     });
 
     [Fact]
@@ -93,6 +105,65 @@ public class LinkTests
         // F3 loads the map from the MapData the game was built with.
         host.Press(Key.F3);
         Assert.Equal(n, Globals.mapEditor.locations.Count);
+    });
+
+    [Fact]
+    public void TheMapEditorPicksAPointAddsALocationWithARoadAndSavesTheMapTheGameBuilds() => Isolated.Run(() =>
+    {
+        string dir = WorkDir();
+        Directory.CreateDirectory(Path.Combine(dir, "Assets", "Scripts"));
+        GameHost host = BootTo(24, ("mapEditorEnabled", "true"), ("startScreen", "24"));
+        host.Wait(1f);
+        TestGame.WaitFor(host, "S - Save");
+        ScreenPlanet map = (ScreenPlanet)Globals.screens[24];
+        MapEditor ed = Globals.mapEditor;
+        int n = ed.locations.Count;
+
+        // Point mode: a terrain point, its own lines, and no location read with its index.
+        host.Hold(Key.LeftShift);
+        host.Click(48, 15);
+        host.Release(Key.LeftShift);
+        host.Wait(0.5f);
+        Assert.Equal(ScreenPlanet.SELECT_TYPE_POINT, map.selectedType);
+        Assert.True(map.cursorZoneID >= n);
+        TestGame.WaitFor(host, "Point: " + map.cursorZoneID, 1f);
+        TestGame.WaitFor(host, "Height: ", 1f);
+
+        // Enter: a new location with no road yet; "Path To:" lists nothing.
+        host.Press(Key.Enter);
+        host.Wait(2f);
+        Assert.Equal(n + 1, ed.locations.Count);
+        TestGame.WaitFor(host, "Location: New " + n, 1f);
+        TestGame.WaitFor(host, "Path To:", 1f);
+
+        // Ctrl+click on another location: a road to it, listed under "Path To:".
+        int target = -1;
+        for (int r = 0; r < GameHost.ROWS && target < 0; r++)
+            for (int c = 0; c < GameHost.COLS && target < 0; c++)
+            {
+                int l = ed.PickZoneByMouseClick(c + 0.5f, GameHost.ROWS - 0.5f - r, map.sprt3D.x, map.sprt3D.y, map.sprt3D.scaleVector, map.curZoneRotQ);
+                if (l > 0 && l < n) { target = l; host.Hold(Key.LeftCtrl); host.Click(c, r); host.Release(Key.LeftCtrl); }
+            }
+        Assert.True(ed.FindRoadByLocID(n, target) >= 0);
+        Assert.Equal(new[] { target }, ed.locations[n].connectID);
+        host.Wait(0.2f);
+        Assert.StartsWith(ed.locations[target].tag, host.ScreenText().Split('\n')[5].Substring(2));
+
+        // S writes what the game builds from: the same declarations as src/MapData.Data.cs.
+        host.Press(Key.S);
+        string saved = File.ReadAllText(Path.Combine(dir, "Assets", "Scripts", "MapData.cs"));
+        string built = File.ReadAllText(Path.Combine(TestGame.RepoRoot(), "src", "MapData.Data.cs"));
+        Func<string, string> head = t => t.Substring(t.IndexOf('\n'), t.IndexOf("LOCATIONS") - t.IndexOf('\n'));
+        Assert.Equal(head(built), head(saved));
+        Assert.Contains("tag = \"New " + n + "\"", saved);
+        Assert.Contains("locationIndex1 = " + n + ", locationIndex2 = " + target + "}", saved);
+
+        // F3: the built map again, and the selection back at 0.
+        host.Press(Key.F3);
+        host.Wait(0.5f);
+        Assert.Equal(n, ed.locations.Count);
+        TestGame.WaitFor(host, "Location: 0", 1f);
+        Assert.Equal(0, host.errors);
     });
 
     [Fact]
