@@ -667,13 +667,15 @@ public class BattleController
             planet = Globals.screens[Globals.SCREEN_PLANET] as ScreenPlanet;
         }
 
-        // The battle location is the one the player entered from the world map.
-        if (win && !tutorialFlag && planet != null)
+        // The battle location is the one the player entered from the world map. A loss starts it
+        // again from 0%, which the map then shows (a retreat may have left a higher percentage).
+        if (!tutorialFlag && planet != null)
         {
             int id = planet.cursorZoneID;
             if (id >= 0 && id < Globals.mapEditor.locations.Count && Globals.mapEditor.locations[id].isBattle)
             {
-                planet.MakeCompleteLocation(id);
+                if (win) planet.MakeCompleteLocation(id);
+                else if (Globals.mapEditor.locations[id].completed < 100) Globals.mapEditor.SetLocCompleted(id, 0);
             }
         }
 

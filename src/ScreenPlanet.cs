@@ -470,6 +470,7 @@ public class ScreenPlanet : TextScreen{
     }
 
     public void ReturnFromMiniGame(bool isWin){
+        AutoSave.MarkDirty();
         // In early access, winning the mini-game after the forest battle ends the game here.
         // MakeCompleteLocation handles the reverse order, so either order reaches MakeEADone.
         if(isWin){

@@ -224,7 +224,9 @@ public class RoadBattleTests
         ushan.aimPower = 100;
         RoadPlay.PlayToMap(host, 60f);
         host.Wait(1f);
-        Assert.True(RoadPlay.Location("locnameHighway").completed < 100);
+        // The next entry starts again with the first plane: the map says 0%, not the retreat's 20%.
+        Assert.Equal(0, RoadPlay.Location("locnameHighway").completed);
+        Assert.False(MapPlay.Shows(host, "20%"));
         Assert.Equal(0, RoadPlay.Location("locnameForest").state);
         Assert.True(MapPlay.Planet.IsAllHeroDead());
         // A knocked-out party cannot fight: Space shows why instead.

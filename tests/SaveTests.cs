@@ -238,6 +238,30 @@ public class SaveTests
     }
 
     [Fact]
+    public void AWonDiceGameAndItsPrizeAreSavedWithoutTheMenu() => Isolated.Run(() =>
+    {
+        if (Directory.Exists(Dir("dice"))) Directory.Delete(Dir("dice"), true);
+        GameHost host = RoadPlay.ToMapAfterSea(Dir("dice"));
+        MapPlay.TravelTo(host, "locnameMini1");
+        MapPlay.Open(host);
+        host.Press(Key.Enter);
+        TestGame.WaitForScreen(host, Globals.SCREEN_MINIGAME);
+        // What the sea marked is saved by now; the den has paid nothing yet.
+        host.Wait(6f);
+        Assert.DoesNotContain(ReadSave("dice").things, t => t.type == 1 && t.subtype == 2);
+
+        // The game ends where it ends itself: a player at 5 cards when the next one is dealt.
+        ScreenXyComb game = (ScreenXyComb)Globals.screens[Globals.SCREEN_MINIGAME];
+        game.xyComb.players[0].score = 5;
+        game.AddNewCard(0);
+        TestGame.WaitForScreen(host, Globals.SCREEN_PLANET, 5f);
+        host.Wait(6f);
+        SaveGameData saved = ReadSave("dice");
+        Assert.Contains(saved.things, t => t.type == 1 && t.subtype == 2);
+        Assert.Contains(saved.XyCombs, x => x.stage == 1);
+    });
+
+    [Fact]
     public void NewGameStartsAfreshWithTheTutorial()
     {
         Isolated.Run(() =>
