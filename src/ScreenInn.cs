@@ -39,6 +39,7 @@ public class ScreenInn : TextScreen
 		innButton = buttons[buttons.Count - 1];
 		buttons.Add(new Button(1, "btnVisit", 72f, 15f, 0f, 5, 3, 3, 4, PushVisit, Key.V, 4, autoW: true, "V#202020;(#808080;X#202020;)", noRes: false));
 		skillButton = buttons[buttons.Count - 1];
+		buttons.Add(new Button(1, "btnInventory", 94f, 3f, 0f, 5, 3, 1, 4, PushInventory, Key.Tab, 8, autoW: true, "Tab#202020;(#808080;Y#202020;)", noRes: false));
 		innHighSprite = new Sprite(Globals.cSprites.cs["InnHigh"], -0.5f, 29f, 0f);
 		innMidSprite = new Sprite(Globals.cSprites.cs["InnMid"], -0.5f, 20f, 0f);
 		innLowSprite = new Sprite(Globals.cSprites.cs["InnLow"], -0.5f, 14f, 0f);

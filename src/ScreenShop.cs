@@ -35,6 +35,7 @@ public class ScreenShop : TextScreen
         backEffect = new BackEffect(2, "-:-:-:*+g&@W");
 
         buttons.Add(new Button(1, "btnBack", 94f, 28f, -1, 5, 3, 1, 4, PushBack, Key.Escape, 16, true, "Esc#202020;(#808080;B#202020;)", false, true));
+        buttons.Add(new Button(1, "btnInventory", 94f, 3f, 0, 5, 3, 1, 4, PushInventory, Key.Tab, 8, true, "Tab#202020;(#808080;Y#202020;)", false, true));
 
         shopPosList.Add(new Vector2(5, 12));
         shopPosList.Add(new Vector2(27, 20));

@@ -296,21 +296,26 @@ public class LinkTests
     });
 
     [Fact]
-    public void ThePrinterPrintsWhatTheResourcesPayForAndRefusesTheRest() => Isolated.Run(() =>
+    public void TheInnsInventoryPrintsWhatTheResourcesPayForAndTheShopsOpenItToo() => Isolated.Run(() =>
     {
-        GameHost host = BootTo(18, ("startScreen", "18"));
-        // A schematic as the start bonus gives it, and glyph dust as fallen bosses leave it (both
-        // covered where they are won).
-        Schematic s = new Schematic(1, 1, 1, Globals.cSprites.cs["ShortBlaster"], null, "thngBlasterShort");
-        Globals.schematics.Add(s);
-        Globals.schematicsHave.Add(s);
+        GameHost host = MapPlay.ToMapAfterSea();
+        MapPlay.TravelTo(host, "locnameInn");
+        host.Press(Key.Space);
+        TestGame.WaitForScreen(host, Globals.SCREEN_INN);
+        host.Wait(1f);
+        // The inn's inventory button (Tab): the party's things and the schematic the start bonus gave.
+        host.Press(Key.Tab);
+        Assert.Equal(12, Globals.curScreenID);
+        host.Wait(1f);
+        Assert.Contains("15/15", host.ScreenText());
+        Schematic s = Globals.schematicsHave[0];
+        Assert.Contains(Globals.S(s.nameRes), host.ScreenText());
         int cost = s.resSet[Reses.resGLYPH_DUST];
         Assert.True(cost > 0);
+        // Glyph dust as fallen bosses leave it (covered where they fall): one short.
         Globals.reses.Add(Reses.resGLYPH_DUST, cost - 1, true);
         int things = Globals.thingList.Count;
 
-        host.Wait(2.5f);
-        host.Press(Key.Tab);
         host.Press(Key.P);
         Assert.Equal(13, Globals.curScreenID);
         host.Wait(0.5f);
@@ -329,6 +334,29 @@ public class LinkTests
         Assert.Equal(0, Globals.reses.amount[Reses.resGLYPH_DUST]);
         for (int i = 0; i < 1200 && Globals.thingList.Count == things; i++) host.Frame();
         Assert.Equal(things + 1, Globals.thingList.Count);
+
+        // Back, back: the inn again.
+        host.Wait(0.5f);
+        host.Press(Key.Escape);
+        Assert.Equal(12, Globals.curScreenID);
+        host.Wait(0.5f);
+        host.Press(Key.Escape);
+        Assert.Equal(Globals.SCREEN_INN, Globals.curScreenID);
+
+        // The shops' button opens the same inventory, and Back returns to the shops.
+        host.Wait(1f);
+        host.Press(Key.Escape);
+        TestGame.WaitForScreen(host, Globals.SCREEN_PLANET);
+        host.Wait(1f);
+        MapPlay.TravelTo(host, "locnameShops");
+        host.Press(Key.Space);
+        TestGame.WaitForScreen(host, Globals.SCREEN_SHOP);
+        host.Wait(1f);
+        host.Press(Key.Tab);
+        Assert.Equal(12, Globals.curScreenID);
+        host.Wait(0.5f);
+        host.Press(Key.Escape);
+        Assert.Equal(Globals.SCREEN_SHOP, Globals.curScreenID);
     });
 
     // ---------------------------------------------------------------- screenshot, RTF, sprite editor
