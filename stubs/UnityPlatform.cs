@@ -54,8 +54,8 @@ namespace UnityEngine
 
         public static void Quit() { isQuitting = true; }
 
-        // Records the address; opens nothing.
-        public static void OpenURL(string url) { openedURLs.Add(url); }
+        // Records the address and logs it (as Debug.Log does); opens nothing.
+        public static void OpenURL(string url) { openedURLs.Add(url); Debug.Log("OpenURL: " + url); }
     }
 
     public class TextAsset : Object

@@ -493,7 +493,9 @@ public class MapTests
         host.Press(Key.Space);
         TestGame.WaitForScreen(host, Globals.SCREEN_INN);
         host.Wait(1f);
-        // No resource bag: no room (C does nothing).
+        // No resource bag: no room (C does nothing), as the check-in box says within its frame.
+        string row = System.Array.Find(host.ScreenText().Split('\n'), r => r.Contains(Globals.S("innAllBooked")));
+        Assert.Equal('|', row[33]);
         host.Press(Key.C);
         host.Wait(0.5f);
         Assert.False(((ScreenInn)Globals.screens[Globals.SCREEN_INN]).innWorkFlag);

@@ -402,9 +402,13 @@ public class TitleTests
     [Fact]
     public void TheFeedbackButtonOpensTheFormOfTheLanguage() => Isolated.Run(() =>
     {
+        StringWriter log = new StringWriter();
+        Console.SetError(log);
         GameHost host = TestGame.ToTitle();
         ClickButton(host, "lblFeedback");
         Assert.Contains("_EN/", Application.openedURLs[Application.openedURLs.Count - 1]);
+        // The address is in the log, where a run shows it.
+        Assert.Contains("OpenURL: " + Application.openedURLs[Application.openedURLs.Count - 1], log.ToString());
         OpenOptions(host);
         host.Press(Key.L);
         host.Press(Key.Escape);

@@ -50,6 +50,9 @@ public class TypeBombTests
         host.Press(Key.Delete);
         TestGame.WaitForScreen(host, 22, 1f);
         host.Wait(0.3f);
+        // The character table's title and its keys fit the right edge.
+        Assert.True(MapPlay.Shows(host, Globals.S("lblHintCharType1") + ":"));
+        Assert.True(MapPlay.Shows(host, Globals.S("lblHintCharType2") + "=>A"));
         ScreenTypeBomb editor = (ScreenTypeBomb)Globals.screens[22];
         TypeBomb bomb = editor.typeBomb;
         // The small bugs' characters, each as often as a bug has it.
