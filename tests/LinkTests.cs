@@ -32,6 +32,17 @@ public class LinkTests
         return host;
     }
 
+    /// <summary>The world map with its editor on, started from a folder whose Assets/Scripts takes a save.</summary>
+    static GameHost ToMapEditor(out string dir)
+    {
+        dir = WorkDir();
+        Directory.CreateDirectory(Path.Combine(dir, "Assets", "Scripts"));
+        GameHost host = BootTo(24, ("mapEditorEnabled", "true"), ("startScreen", "24"));
+        host.Wait(1f);
+        TestGame.WaitFor(host, "S - Save");
+        return host;
+    }
+
     // ---------------------------------------------------------------- scenes
 
     [Fact]
@@ -86,11 +97,7 @@ public class LinkTests
     [Fact]
     public void TheMapEditorEditsSavesMapDataAndReloads() => Isolated.Run(() =>
     {
-        string dir = WorkDir();
-        Directory.CreateDirectory(Path.Combine(dir, "Assets", "Scripts"));
-        GameHost host = BootTo(24, ("mapEditorEnabled", "true"), ("startScreen", "24"));
-        host.Wait(1f);
-        TestGame.WaitFor(host, "S - Save");
+        GameHost host = ToMapEditor(out string dir);
         int n = Globals.mapEditor.locations.Count;
         host.Press(Key.Delete);
         Assert.Equal(n - 1, Globals.mapEditor.locations.Count);
@@ -110,11 +117,7 @@ public class LinkTests
     [Fact]
     public void TheMapEditorPicksAPointAddsALocationWithARoadAndSavesTheMapTheGameBuilds() => Isolated.Run(() =>
     {
-        string dir = WorkDir();
-        Directory.CreateDirectory(Path.Combine(dir, "Assets", "Scripts"));
-        GameHost host = BootTo(24, ("mapEditorEnabled", "true"), ("startScreen", "24"));
-        host.Wait(1f);
-        TestGame.WaitFor(host, "S - Save");
+        GameHost host = ToMapEditor(out string dir);
         ScreenPlanet map = (ScreenPlanet)Globals.screens[24];
         MapEditor ed = Globals.mapEditor;
         int n = ed.locations.Count;
