@@ -81,7 +81,7 @@ public class BattleProg{
 					if(++symbolBankCursor>=symbolBank.Length){symbolBankCursor=symbolBank.Length-1;}
 					recordSlice[b].symbol=symbolBank[symbolBankCursor-1];
 				}else{
-					recordSlice[b].symbol=symbolBank[bossTypes.IndexOf(recordSlice[b].bossType)];
+					recordSlice[b].symbol=symbolBank[Mathf.Min(bossTypes.IndexOf(recordSlice[b].bossType), symbolBank.Length-2)];
 				}
 			}
 		}
