@@ -175,6 +175,7 @@ public class Cartridge
 			case 2:
 			{
 				distMin = 1000000f;
+				Boss nearest = null;
 				for (i = 0; i < bc.bosses.Count; i++)
 				{
 					if (bc.bosses[i] != null)
@@ -189,12 +190,13 @@ public class Cartridge
 						if (dist < distMin)
 						{
 							distMin = dist;
+							nearest = bc.bosses[i];
 						}
 					}
 				}
-				// Only bosses[0] is targeted here, whatever distMin ends at; DrawAtack reads
+				// Only the nearest live boss is targeted here; DrawAtack reads
 				// targetList[0], so the list must not be empty.
-				targetList.Add(bc.bosses[0]);
+				targetList.Add(nearest);
 			}
 			break;
 		}
