@@ -228,13 +228,16 @@ public static class CubeFaceGenerator
         int[] faceOrder = Sequence(0, FACES); Shuffle(faceOrder);
         string[] pool4 = future4Pool.ToArray(); Shuffle(pool4);
         int added=0;
+        bool[] used = new bool[pool4.Length];
+        for (int pass=0;pass<2 && added<need;pass++)
         for (int i=0;i<faceOrder.Length && added<need;i++)
         {
             int f = faceOrder[i];
             for (int j=0;j<pool4.Length && added<need;j++)
             {
+                if (pass==0 && used[j]) continue;
                 if (TryPlaceUOnFace(faces, f, pool4[j], true, true))
-                    added++;
+                { used[j]=true; added++; }
             }
         }
     }
