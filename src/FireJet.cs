@@ -107,13 +107,13 @@ public class FireJet {
 			for( int g = 0; g < this.genCount; g++ ) {
 	
 				// Spread grows as speedK falls: at speedK 0.1 it is a hundred times angleR; an
-				// angleR of 0 divides by zero in kp.
+				// angleR of 0 gives no spread.
 				angle2 = angle + Globals.Range( -this.angleR / (speedK*speedK), this.angleR / (speedK*speedK) );
 				ang2p = 3.14159f * angle2 / 180;
 
 				// Particles near the centre angle get larger kp, hence more speed and more
 				// slowdown.
-				float kp = 4f / (3f + Mathf.Abs(angle - angle2)/angleR + speedK*0.5f - 0.25f);
+				float kp = 4f / (3f + (angleR != 0 ? Mathf.Abs(angle - angle2)/angleR : 0f) + speedK*0.5f - 0.25f);
 				this.dotPos.Add( new Vec3( this.startPoint.x, this.startPoint.y, -kp ) );
 				// kp rounds to steps of 0.2 after the depth is set, so speed uses the coarser
 				// value.
