@@ -43,7 +43,8 @@ public class HeroCharacter : Hero
 	public Sprite			bodyStandSprite;
 
 	/// <summary>
-	/// Holds the body CS that was on screen when the hero was knocked out. MakeAlive puts it back,
+	/// Holds the body CS that was on screen when the hero was knocked out, or the idle CS of the new
+	/// sprite set when SelectBody changes scenes while knocked out. MakeAlive puts it back,
 	/// so a revived hero returns to the pose it had and not to the idle pose.
 	/// </summary>
 	public CS				saveBodyCS;
@@ -105,6 +106,7 @@ public class HeroCharacter : Hero
 			else
 			{
 				aliveFlag	= false;
+				saveBodyCS	= bodyMotoCS;
 				bodySprite.ChangeCS(offMotoCS);
 			}
 			break;
@@ -121,6 +123,7 @@ public class HeroCharacter : Hero
 			else
 			{
 				aliveFlag	= false;
+				saveBodyCS	= bodyBoxCS;
 				bodySprite.ChangeCS(offBoxCS);
 			}
 			break;
@@ -138,6 +141,7 @@ public class HeroCharacter : Hero
 			else
 			{
 				aliveFlag	= false;
+				saveBodyCS	= bodyStandCS;
 				bodySprite.ChangeCS(offStandCS);
 			}
 			break;
@@ -602,7 +606,7 @@ public class HeroCharacter : Hero
 				frameCursorPos.z		= frameCursorPos.x + bodySprite.cs.cols;
 				frameCursorPos.w		= frameCursorPos.y - bodySprite.cs.rows + 2;
 			}
-			else if(Globals.curScreenID == 26)
+			else if((Globals.curScreenID == 26) || (Globals.curScreenID == 30))
 			{
 				bodySprite.x			= xx;
 				bodySprite.y			= yy;
@@ -787,13 +791,13 @@ public class HeroCharacter : Hero
 					{
 						if(targetBoss.x <= x)
 						{
-							x2					= (targetBoss.frameCursorPos.x - 1.0f) * 10.0f;
-							y2					= (targetBoss.frameCursorPos.y + 1.0f) * 10.0f;
+							x2					= targetBoss.frameCursorPos.x - 1.0f;
+							y2					= targetBoss.frameCursorPos.y + 1.0f;
 						}
 						else
 						{
-							x2					= (targetBoss.frameCursorPos.z + 1.0f) * 10.0f;
-							y2					= (targetBoss.frameCursorPos.y + 1.0f) * 10.0f;
+							x2					= targetBoss.frameCursorPos.z + 1.0f;
+							y2					= targetBoss.frameCursorPos.y + 1.0f;
 						}
 					}
 					else
@@ -1080,7 +1084,7 @@ public class HeroCharacter : Hero
 				Globals.DrawHP(x - 6, y - 1, -3, curHP, maxHP, true);
 				DrawMod(x - 6, y - 2, -3);
 			}
-			else if(Globals.curScreenID == 26)
+			else if((Globals.curScreenID == 26) || (Globals.curScreenID == 30))
 			{
 				Globals.DrawHP(x + 6, y - 3, -3, curHP, maxHP, true);
 				DrawMod(x + 6, y - 4, -3);
