@@ -34,8 +34,8 @@ public class Label {
 	}
 	
 	public void Calc() {
-		// Words and positions are rebuilt from scratch; maxW is never reset, so widths can only
-		// grow across calls.
+		// Words, positions and maxW are rebuilt from scratch on each call.
+		maxW=0;
 		string s=isNotRes ? id : Globals.S(id), str;
 		int curX=0, curY=1;
 		string[] ss, sss;
