@@ -33,7 +33,7 @@ public static partial class MapData
         // Cross: Marina -> downtown
         new MapRoad(new Vector2(1500,1200), new Vector2(3200,2000), new Vector2(3200,2700), 16f),
         // Cross: downtown -> north beach
-        new MapRoad(new Vector2(3200,2000), new Vector2(4500,2000), new Vector2(4500,2000), 16f),
+        new MapRoad(new Vector2(3200,2700), new Vector2(4500,2000), new Vector2(4500,2000), 16f),
         // Cross: downtown -> hollywood hills
         new MapRoad(new Vector2(3200,2700), new Vector2(4400,5000), new Vector2(4400,5000), 16f),
     };
