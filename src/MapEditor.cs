@@ -593,11 +593,11 @@ public class MapEditor
     public void SaveToFile(string filePath)
     {
 
-        string V(Vector3 v) => $"new Vector3({v.x}f, {v.y}f, {v.z}f)";
+        string V(Vector3 v) => FormattableString.Invariant($"new Vector3({v.x}f, {v.y}f, {v.z}f)");
         string A(float[] p)
         {
             string r = "new float[] {";
-            for (int i = 0; i < p.Length; i++) r += $"{p[i]}f" + (i < p.Length - 1 ? ", " : "");
+            for (int i = 0; i < p.Length; i++) r += FormattableString.Invariant($"{p[i]}f") + (i < p.Length - 1 ? ", " : "");
             return r + "}";
         }
 
@@ -665,8 +665,8 @@ public class MapEditor
             sb.AppendLine("        // --- " + loc.tag + " ---");
             sb.AppendLine($"        new MapLocation {{");
             sb.AppendLine($"            center = {V(loc.center)},");
-            sb.AppendLine($"            rotationAngle = {loc.rotationAngle}f,");
-            sb.AppendLine($"            gridStep = {loc.gridStep}f,");
+            sb.AppendLine(FormattableString.Invariant($"            rotationAngle = {loc.rotationAngle}f,"));
+            sb.AppendLine(FormattableString.Invariant($"            gridStep = {loc.gridStep}f,"));
             sb.AppendLine($"            CS_Name = \"{spritName}\",");
             sb.AppendLine($"            tag = \"{loc.tag}\",");
             sb.AppendLine($"            strRes = \"{loc.strRes}\",");
@@ -705,7 +705,7 @@ public class MapEditor
             sb.AppendLine($"        new TerrainPoint {{" +
                           $"position = {V(tp.position)}, " +
                           $"normal = {V(tp.normal)}, " +
-                          $"height = {tp.height}f, " +
+                          FormattableString.Invariant($"height = {tp.height}f, ") +
                           $"terrainType = {(int)tp.terrainType}, " +
                           // горизонт-данные:
                           $"T = {V(tp.horizont.T)}, " +
@@ -1489,8 +1489,8 @@ public class MapEditor
         Vector3 targetNormal = targetTangent;
         Vector3 t1Projected = Vector3.ProjectOnPlane(t1, targetNormal).normalized;
         Vector3 targetVector = Vector3.right;
-        // The dot product is not clamped, so rounding just above 1 gives NaN from Acos.
-        float angle = Mathf.Acos(Vector3.Dot(t1Projected, targetVector)) * Mathf.Rad2Deg;
+        // The dot product is clamped to [-1, 1] before Acos.
+        float angle = Mathf.Acos(Mathf.Clamp(Vector3.Dot(t1Projected, targetVector), -1f, 1f)) * Mathf.Rad2Deg;
 
         // Determine rotation direction
         Vector3 crossProduct = Vector3.Cross(t1Projected, targetVector);
