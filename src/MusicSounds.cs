@@ -80,10 +80,10 @@ public class MusicSounds {
 		// Leaving playlist mode restores the loop setting saved when the playlist started.
 		if (asPlayList) SetLoop(playListLoop);
 		asPlayList = false;
-		// A muted player ignores Play; in exclusive mode, asking for the clip already current does
-		// not restart it.
+		// A muted player ignores Play; in exclusive mode, asking for the clip already current and
+		// still playing does not restart it.
 		if (!audios.ContainsKey(fullAudioName) ||
-			(currentAudioName == fullAudioName && exclusive) || mute)
+			(currentAudioName == fullAudioName && exclusive && audios[fullAudioName].isPlaying) || mute)
 			return;
 		if (currentAudioName != "" && exclusive)
 			audios[currentAudioName].Stop();
