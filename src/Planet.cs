@@ -51,7 +51,7 @@ public class Planet {
     float c = Mathf.Cos(0.5f*t);
     sprt3Dsmall.x = sprt3D.x + s * 30f;
     sprt3Dsmall.y = sprt3D.y - s *  7f;
-    sprt3Dsmall.z = sprt3D.z - s * 15f;
+    sprt3Dsmall.z = sprt3D.z - c * 15f;
     // Light direction follows the small sphere so the lit side faces it.
     sprt3D.lightVector.x = sprt3Dsmall.x - sprt3D.x;
     sprt3D.lightVector.y = sprt3Dsmall.y - sprt3D.y;
