@@ -163,7 +163,7 @@ public class RayCast
                 if (res_nY >= h0 && res_nY <= h1)
                 {
                     t = tmap[res_nX];
-                    mapx = map_size + 14 * (res_nY + ext) / hmap[res_nX];
+                    mapx = map_size + 14 * (res_nY + ext) / Mathf.Max(1, hmap[res_nX]);
                     res_nX1 = t + 32 * mapx + 1024 * typemap[res_nX];
                     lgh = textures[res_nX1] % (256);
                     t = textures[res_nX1] / (256);
@@ -179,8 +179,8 @@ public class RayCast
                     // modulo 32.
                     t = (int)(1024d + 32d * (playerX + vvx * scol)) % 32;
                     mapx = (int)(1024d + 32d * (playerY + vvy * scol)) % 32;
-                    mpx = (int)((playerX + vvx * scol)) % map_size;
-                    mpy = (int)((playerY + vvy * scol)) % map_size;
+                    mpx = ((int)((playerX + vvx * scol)) % map_size + map_size) % map_size;
+                    mpy = ((int)((playerY + vvy * scol)) % map_size + map_size) % map_size;
                     res_nX1 = t + 32 * mapx;
                     // Rows below the horizon take the floor byte, rows above take the ceiling
                     // byte.
