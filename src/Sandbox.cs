@@ -341,7 +341,7 @@ public class Sandbox
     }
     public bool IsCellEmpty(float xx, float yy)
     {
-        int r = (int)Mathf.Round(yy - y);
+        int r = (int)Mathf.Round(y - yy);
         int c = (int)Mathf.Round(xx - x);
         if (r < 0 || r >= rows || c < 0 || c >= cols) return false;
         if (blocks[r, c] == blockEmpty) return true;
