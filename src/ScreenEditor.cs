@@ -495,6 +495,7 @@ public class ScreenEditor : TextScreen {
         }
     }
     public void CopySelection() {
+        if (!isSelection) return;
         clipboard = BuffToString(curFrame,
             Mathf.Min(cursorX, selX),
             Mathf.Min(cursorY, selY),
@@ -506,6 +507,7 @@ public class ScreenEditor : TextScreen {
         StringToBuff(clipboard, curFrame, cursorX, cursorY);
     }
     public void CutSelection() {
+        if (!isSelection) return;
         clipboard = BuffToString(curFrame,
             Mathf.Min(cursorX, selX),
             Mathf.Min(cursorY, selY),
@@ -1196,6 +1198,8 @@ public class ScreenEditor : TextScreen {
                             }
                             frameWidth--;
                             if (cursorX >= frameWidth) cursorX = frameWidth - 1;
+                            isSelection = false;
+                            selectionGOS.Hide();
                             SetupFieldLines();
                             SetCursorPos();
                         }
@@ -1228,6 +1232,8 @@ public class ScreenEditor : TextScreen {
                             }
                             frameHeight--;
                             if (cursorY >= frameHeight) cursorY = frameHeight - 1;
+                            isSelection = false;
+                            selectionGOS.Hide();
                             SetupFieldLines();
                             SetCursorPos();
                         }
