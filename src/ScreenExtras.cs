@@ -214,7 +214,7 @@ public class ScreenExtras : TextScreen
 					}
 					Globals.RenderString(text, num14 - (int)(0.5f * (float)text.Length), num24, num15, Globals.COLOR_CREY_F * num25);
 				}
-				if (num17 < 1)
+				if (num17 < 0)
 				{
 					continue;
 				}
