@@ -131,10 +131,10 @@ public class ScreenInventory : TextScreen
 
     public void PushInvDown(Button btn)
     {
-        // invMainCount is the number of items drawn on the last frame, at most invSlotCols *
-        // invSlotRows. With 3 by 4 and a full page, start 0 gives 12 < 16, so it scrolls to 3. If
-        // only 10 were shown, scrolling needs start + 12 < 14, so start must be below 2.
-        if (invStartThingID + (invSlotCols * invSlotRows) < invMainCount + invSlotCols + 1)
+        // Scrolling happens only while items remain past the last slot shown. With 3 by 4 and 16
+        // items, start 0 gives 12 < 16, so it scrolls to 3. If there were only 10 items, 12 < 10
+        // fails, so it does not scroll.
+        if (invStartThingID + (invSlotCols * invSlotRows) < Globals.thingList.Count)
         {
             invStartThingID += invSlotCols;
             if (cursorRow > 0) cursorRow--;
@@ -339,12 +339,14 @@ public class ScreenInventory : TextScreen
             {
                 schLeftButton.enabled = false;
                 schRightButton.enabled = false;
+                schButtonCol = schButtonRow = schButtonZone = -1;
             }
         }
         else
         {
             schLeftButton.enabled = false;
             schRightButton.enabled = false;
+            schButtonCol = schButtonRow = schButtonZone = -1;
         }
 
         Globals.RenderNextLayer(true);
@@ -704,12 +706,12 @@ public class ScreenInventory : TextScreen
                     break;
                 case Globals.ARROW_DOWN:
                     cursorRow++;
-                    if (cursorRow >= 3)
+                    if (cursorRow >= 4)
                     {
                         cursorRow = 3;
                         // This is the PushInvDown test with the literals 3 columns and 4 rows.
                         // Scrolling happens only when the cursor is pushed past the bottom row.
-                        if (invStartThingID + 3 * (3 + 1) < invMainCount + 3 + 1)
+                        if (invStartThingID + 3 * 4 < Globals.thingList.Count)
                         {
                             invStartThingID += 3;
                         }
