@@ -792,6 +792,9 @@ public class ScreenPrint:TextScreen{
 		Globals.sounds.Play("beep4",false);
 	}
 	public override void EscPressScreen(){
+		if(!backButton.enabled){
+			return;
+		}
 		PushBack(null);
 		Globals.sounds.Play("beep4",false);
 	}
