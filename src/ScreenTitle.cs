@@ -615,7 +615,7 @@ public class ScreenTitle : TextScreen {
 		// Labels are re-laid out after a language change, so the menu has to be pushed back
 		// offscreen (1) while options are open. This runs only once the first-launch steps are
 		// done.
-		if (Globals.firstLaunchStep == 2) {
+		if (Globals.firstLaunchStep == 2 && mode == 1) {
 			SetTitleControlsPos(1);
 		}
 	}
