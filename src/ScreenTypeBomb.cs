@@ -612,11 +612,10 @@ public class ScreenTypeBomb : TextScreen {
     }
     
     public override void FirePressScreen(){
-        // This sets only the grid arrays and not the sprite arrays, so the 3D block is not changed
-        // here, unlike in TypeChar.
+        // This goes through TypeChar, so the grid arrays and the 3D block are both changed.
         if(typeBomb.editPattern[cursorEditY][cursorEditX]=='.'){
-            typeBomb.codes[cursorEditY,cursorEditX]=charUnderCursor;
-            typeBomb.colors[cursorEditY,cursorEditX]=indexedColors[cursorColorX];
+            typeBomb.TypeChar(cursorEditX,cursorEditY,charUnderCursor,
+                indexedColors[cursorColorX]);
             // The cursor stops at the last column and does not wrap to the next row.
             if(cursorEditX<editCols-1){
                 cursorEditX++;
