@@ -376,6 +376,7 @@ public partial class ScreenXyComb: TextScreen
 					break;
 				}
 				this.xyComb.players[i].cards[cid] = this.xyComb.deck[this.xyComb.notUsedCardsIDs[0]];
+				this.xyComb.notUsedCardsIDs.RemoveAt(0);
 				for (int j = 0; j < c.glyphFlags.Length; j++)
 				{
 					if (c.glyphFlags[j])
