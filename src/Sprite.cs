@@ -258,6 +258,14 @@ public class Sprite {
     blindRect = new Vec4Int(left, top, cols, rows);
   }
 
+  private int CountFillChars(int row) {
+    int n = 0;
+    for(int col = 0; col < cs.cols; col++) {
+      if(cs.codes[0, row, col] == fillChar) n++;
+    }
+    return n;
+  }
+
     // Main rendering function
     //   t - current time in seconds
   public void Draw(float t, List<OneChar> oneChars = null, float stonedF=-1f, float saturedF=-1f, TxtWaveShader waveShader = null) {
@@ -331,7 +339,10 @@ public class Sprite {
     // rendering loop
     for(int row = 0; row < cs.rows; row++) {
       // clipTop and clipBottom are exclusive, so the defaults of -1 and 1000000 clip no rows.
-      if(row <= clipTop || row >= clipBottom) continue;
+      if(row <= clipTop || row >= clipBottom) {
+        if(shouldFillCharPos) fillCharID += CountFillChars(row);
+        continue;
+      }
       for(int col = 0; col < cs.cols; col++) {
         fadeFactor_ = fadeFactor;
         if(appearing) {
@@ -346,12 +357,14 @@ public class Sprite {
           }
           if(!appearVisible[row, col]) {
             appearNotVisible = true;
+            if(shouldFillCharPos && cs.codes[0, row, col] == fillChar) fillCharID++;
             continue;
           }
         }
         switch(cs.codes[frame, row, col]) {
           // ' '
           case 0:
+            if(shouldFillCharPos && cs.codes[0, row, col] == fillChar) fillCharID++;
             break;
 
           // otherwise
