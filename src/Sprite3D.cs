@@ -1489,10 +1489,8 @@ private static Vector3 SmallestEigenVectorSymmetric(
 		{
 			for(int i=0;i<r;i++)
 			{
-				// Fills column by column while testing i*r+j, so the early stop does not match the
-				// fill order. The result can hold more targets than points; extras are ignored
-				// when drawing.
-				if(i*r+j > points.Count)
+				// Fills column by column and stops once every point has its target.
+				if(j*r+i >= points.Count)
 				{
 					endFlag=true;
 					break;
