@@ -54,8 +54,8 @@ public struct TextLight
 	public TextLight(string str)
 	{
 		string s, val;
-		// Format is space-separated key:value items, such as "color:ff8800 x:3 r:5". Each item
-		// needs a colon, and a double space gives an empty item with no colon.
+		// Format is space-separated key:value items, such as "color:ff8800 x:3 r:5". An item
+		// with no colon, such as the empty item a double space gives, is skipped.
 		string[] items = str.Trim().Split(' ',StringSplitOptions.None);
 		color = new Color(0,0,0,1);
 		x = 0;
@@ -68,6 +68,10 @@ public struct TextLight
 		foreach(string item in items)
 		{
 			string[] pairs = item.Split(':', StringSplitOptions.None);
+			if (pairs.Length < 2)
+			{
+				continue;
+			}
 			s = pairs[0].Trim().ToLower();
 			val = pairs[1].Trim();
 			if (s == "color")
