@@ -164,6 +164,7 @@ public class TextScreen
 
     public void ShowModalInfoWindow(InfoWindow infoWin, bool hideScreenButtons = false) 
     {
+        if (modalInfoWindowActivated) HideModalInfoWindow();
         modalInfoWindow = infoWin;
         modalInfoWindowActivated = true;
         hideButtonsInModal = hideScreenButtons;
