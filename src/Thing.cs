@@ -346,7 +346,7 @@ public class ThingBlaster : Thing
         r.popUpPropPanel.AddProp("propShots", r.maxUsesCount.ToString());
         r.popUpPropPanel.AddProp("propPower", r.attackDamage.ToString(), "HP");
         r.popUpPropPanel.AddProp("propAccuracy", r.accuracy.ToString(), "%");
-        r.popUpPropPanel.AddProp("propAiming", r.accuracy.ToString(), "%");
+        r.popUpPropPanel.AddProp("propAiming", r.aimFactor.ToString(), "%");
 
 
         r.count = r.maxUsesCount;
