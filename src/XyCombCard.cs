@@ -304,9 +304,8 @@ public class XyCombCard {
 			bodySprite.cs.colors[f, glyphPoses[id].y + 1, glyphPoses[id].x] = GLYPH_ENABLED_FR_COLOR;
 			bodySprite.cs.colors[f, glyphPoses[id].y + 1, glyphPoses[id].x - 1] = GLYPH_ENABLED_FR_COLOR;
 			bodySprite.cs.colors[f, glyphPoses[id].y + 1, glyphPoses[id].x + 1] = GLYPH_ENABLED_FR_COLOR;
-			// The glyph char goes one cell left of the slot centre, in the left border cell, and
-			// the centre cell only gets the slot colour.
-			bodySprite.cs.codes[f, glyphPoses[id].y, glyphPoses[id].x - 1] = glyphs[id];
+			// The glyph char goes in the slot centre cell, which also gets the slot colour.
+			bodySprite.cs.codes[f, glyphPoses[id].y, glyphPoses[id].x] = glyphs[id];
 			bodySprite.cs.codes[f, glyphPoses[id].y - 1, glyphPoses[id].x] = '+';
 			bodySprite.cs.codes[f, glyphPoses[id].y - 1, glyphPoses[id].x - 1] = '=';
 			bodySprite.cs.codes[f, glyphPoses[id].y - 1, glyphPoses[id].x + 1] = '=';
