@@ -342,6 +342,12 @@ public class LinkTests
         host.Wait(0.5f);
         host.Press(Key.Escape);
         Assert.Equal(12, Globals.curScreenID);
+
+        // Twenty things more: Delete scrolls a row at a time until the last row shows, and no further.
+        for (int i = 0; i < 20; i++) Globals.thingList.Add(Thing.CreateThing(Thing.thngInjector, ThingInjector.thngInjectorTonic));
+        ScreenInventory inv = (ScreenInventory)Globals.screens[12];
+        for (int i = 0; i < 12; i++) { host.Press(Key.Delete); host.Frame(); }
+        Assert.InRange(Globals.thingList.Count - inv.invStartThingID, 10, 12);
         host.Wait(0.5f);
         host.Press(Key.Escape);
         Assert.Equal(Globals.SCREEN_INN, Globals.curScreenID);

@@ -364,6 +364,8 @@ public class TitleTests
         Assert.Equal(urls + 1, Application.openedURLs.Count);
         host.Press(Key.Tab);
         TestGame.WaitFor(host, "Supporter", 15f);
+        // The first name of the shuffled list scrolls in too.
+        TestGame.WaitFor(host, ((ScreenExtras)Globals.screens[28]).thanksList[0], 15f);
         host.Press(Key.Escape);
         Assert.Equal(2, Globals.curScreenID);
 
@@ -444,6 +446,18 @@ public class TitleTests
         // The import can be undone.
         Ctrl(host, Key.Z);
         Assert.Equal("Hi!.......", EditorRow(ed, 0));
+
+        // A selection made leftwards from the right edge, then left by moving the cursor: Ctrl+C
+        // copies nothing and the editor goes on.
+        string copied = ed.clipboard;
+        host.Press(Key.End);
+        host.Hold(Key.LeftShift);
+        for (int i = 0; i < 4; i++) host.Press(Key.LeftArrow);
+        host.Release(Key.LeftShift);
+        for (int i = 0; i < 3; i++) host.Press(Key.RightArrow);
+        Ctrl(host, Key.C);
+        Assert.Equal(copied, ed.clipboard);
+        Assert.Equal(0, host.errors);
     });
 
     [Fact]

@@ -71,6 +71,12 @@ public class XyCombTests
         Assert.True(opponentPlayed, "the opponent never played");
         Assert.Equal(XyCombTurn.Player, Game.xyComb.turn);
         MapPlay.WaitFor(host, "Your turn");
+        // A card shows each glyph it holds in the middle of that glyph's slot.
+        foreach (XyCombPlayer p in Game.xyComb.players)
+            foreach (XyCombCard c in p.cards)
+                for (int j = 0; j < c.glyphFlags.Length; j++)
+                    if (c.glyphFlags[j])
+                        Assert.Equal(c.glyphs[j], (char)c.bodySprite.cs.codes[0, XyCombCard.glyphPoses[j].y, XyCombCard.glyphPoses[j].x]);
     });
 
     [Fact]
