@@ -33,12 +33,11 @@ public class ScreenExtras : TextScreen
 		dlcButton = buttons[buttons.Count - 1];
 		slotSprite = new Sprite(Globals.cSprites.cs["CartHeroSlot1"], 0f, 0f, 1f);
 		thanksColor = Globals.HEX2Color("34edf3");
-		string[] array = Resources.Load<TextAsset>("Data/thanks_list").text.Split('\n');
-		foreach (string text in array)
+		foreach (string line in Resources.Load<TextAsset>("Data/thanks_list").text.Split('\n'))
 		{
-			if (text.Trim().Length != 0)
+			if (line.Trim().Length != 0)
 			{
-				thanksList.Add(text.Trim());
+				thanksList.Add(line.Trim());
 			}
 		}
 		propColor = Globals.COLOR_CREY_4;
@@ -60,7 +59,7 @@ public class ScreenExtras : TextScreen
 	{
 		// Leaving and entering are paired so the stored language is restored before any re-entry
 		// overwrites it.
-		if (curTabID == 1)
+		if (curTabID == TAB_THANKS)
 		{
 			LeaveThanksTab();
 		}
@@ -69,7 +68,7 @@ public class ScreenExtras : TextScreen
 		{
 			curTabID = 0;
 		}
-		if (curTabID == 1)
+		if (curTabID == TAB_THANKS)
 		{
 			EnterThanksTab();
 		}
@@ -95,12 +94,12 @@ public class ScreenExtras : TextScreen
 		}
 		// Fisher-Yates shuffle, run on every entry to the thanks tab so supporters appear in a new
 		// order each visit. Empty or single-entry lists skip the loop.
-		for (int num = thanksList.Count - 1; num > 0; num--)
+		for (int i = thanksList.Count - 1; i > 0; i--)
 		{
-			int index = Globals.Range(0, num + 1);
+			int index = Globals.Range(0, i + 1);
 			string value = thanksList[index];
-			thanksList[index] = thanksList[num];
-			thanksList[num] = value;
+			thanksList[index] = thanksList[i];
+			thanksList[i] = value;
 		}
 		thanksScrollTime = Globals.frameStartTime;
 	}
@@ -129,122 +128,122 @@ public class ScreenExtras : TextScreen
 		Globals.RenderNextLayer(isBack: false);
 		switch (curTabID)
 		{
-		case -1:
+		case TAB_ACHIEV:
 		{
 			// Disabled on every non-credits tab so Space cannot open the store page from there.
 			dlcButton.enabled = false;
-			for (int num13 = 0; num13 < 4; num13++)
+			for (int row = 0; row < 4; row++)
 			{
-				for (int num14 = 0; num14 < 7; num14++)
+				for (int col = 0; col < 7; col++)
 				{
-					slotSprite.x = 2 + num14 * 13 + 2;
-					slotSprite.y = 24 - num13 * 6;
+					slotSprite.x = 2 + col * 13 + 2;
+					slotSprite.y = 24 - row * 6;
 					slotSprite.Draw(t);
 				}
 			}
 			break;
 		}
-		case 0:
+		case TAB_CREDITS:
 		{
 			dlcButton.enabled = true;
-			float num = 8f;
-			float num2 = 24f;
-			float num3 = 35f;
-			float num4 = 24f;
-			float num5 = 8f;
-			float num6 = 18f;
-			float num7 = 66f;
-			float num8 = 24f;
-			float num9 = 5f;
-			float num10 = 2f;
-			float num11 = 54f;
-			float num12 = 12f;
-			float num13 = 5f;
-			float num14 = 12f;
-			Globals.RenderTypeStringCR(Globals.S("creditsLine2"), t - creditTime, num, num2, -1f, propColor, Globals.COLOR_CREY_F, 28);
-			Globals.RenderTypeStringCR(Globals.S("creditsLine3"), t - creditTime, num + 2f, num2 - 2f, -1f, valueColor, Globals.COLOR_CREY_F, 28);
-			Globals.RenderTypeStringCR(Globals.S("creditsLine4"), t - creditTime, num5, num6, -1f, propColor, Globals.COLOR_CREY_F, 28);
-			Globals.RenderTypeStringCR(Globals.S("creditsLine5"), t - creditTime, num5 + 2f, num6 - 2f, -1f, valueColor, Globals.COLOR_CREY_F, 28);
-			Globals.RenderTypeStringColoredCR(Globals.S("creditsLine6"), t - creditTime, num13, num14, -1f, textColor, Globals.COLOR_CREY_F, valueColor, 45);
-			Globals.RenderTypeStringCR(Globals.S("creditsLine7"), t - creditTime, num3, num4, -1f, propColor, Globals.COLOR_CREY_F, 28);
-			Globals.RenderTypeStringCR(Globals.S("creditsLine8"), t - creditTime, num3 + 2f, num4 - 2f, -1f, valueColor, Globals.COLOR_CREY_F, 28);
-			Globals.RenderTypeStringCR(Globals.S("creditsLine9"), t - creditTime, num7, num8, -1f, textColor, Globals.COLOR_CREY_F, 28);
-			Globals.RenderTypeStringCR(Globals.S("creditsLine10"), t - creditTime, num9, num10, -1f, Globals.COLOR_CREY_2, Globals.COLOR_CREY_F, 90);
-			Globals.RenderTypeStringCR(Globals.S("creditsLine11"), t - creditTime, num9, num10 - 1f, -1f, Globals.COLOR_CREY_2, Globals.COLOR_CREY_F, 90);
-			Globals.RenderTypeStringColoredCR(Globals.S("creditsLine12"), t - creditTime, num11, num12, -1f, textColor, Globals.COLOR_CREY_F, valueColor, 39);
+			float line2X = 8f;
+			float line2Y = 24f;
+			float line7X = 35f;
+			float line7Y = 24f;
+			float line4X = 8f;
+			float line4Y = 18f;
+			float line9X = 66f;
+			float line9Y = 24f;
+			float line10X = 5f;
+			float line10Y = 2f;
+			float line12X = 54f;
+			float line12Y = 12f;
+			float line6X = 5f;
+			float line6Y = 12f;
+			Globals.RenderTypeStringCR(Globals.S("creditsLine2"), t - creditTime, line2X, line2Y, -1f, propColor, Globals.COLOR_CREY_F, 28);
+			Globals.RenderTypeStringCR(Globals.S("creditsLine3"), t - creditTime, line2X + 2f, line2Y - 2f, -1f, valueColor, Globals.COLOR_CREY_F, 28);
+			Globals.RenderTypeStringCR(Globals.S("creditsLine4"), t - creditTime, line4X, line4Y, -1f, propColor, Globals.COLOR_CREY_F, 28);
+			Globals.RenderTypeStringCR(Globals.S("creditsLine5"), t - creditTime, line4X + 2f, line4Y - 2f, -1f, valueColor, Globals.COLOR_CREY_F, 28);
+			Globals.RenderTypeStringColoredCR(Globals.S("creditsLine6"), t - creditTime, line6X, line6Y, -1f, textColor, Globals.COLOR_CREY_F, valueColor, 45);
+			Globals.RenderTypeStringCR(Globals.S("creditsLine7"), t - creditTime, line7X, line7Y, -1f, propColor, Globals.COLOR_CREY_F, 28);
+			Globals.RenderTypeStringCR(Globals.S("creditsLine8"), t - creditTime, line7X + 2f, line7Y - 2f, -1f, valueColor, Globals.COLOR_CREY_F, 28);
+			Globals.RenderTypeStringCR(Globals.S("creditsLine9"), t - creditTime, line9X, line9Y, -1f, textColor, Globals.COLOR_CREY_F, 28);
+			Globals.RenderTypeStringCR(Globals.S("creditsLine10"), t - creditTime, line10X, line10Y, -1f, Globals.COLOR_CREY_2, Globals.COLOR_CREY_F, 90);
+			Globals.RenderTypeStringCR(Globals.S("creditsLine11"), t - creditTime, line10X, line10Y - 1f, -1f, Globals.COLOR_CREY_2, Globals.COLOR_CREY_F, 90);
+			Globals.RenderTypeStringColoredCR(Globals.S("creditsLine12"), t - creditTime, line12X, line12Y, -1f, textColor, Globals.COLOR_CREY_F, valueColor, 39);
 			break;
 		}
-		case 1:
+		case TAB_THANKS:
 		{
 			dlcButton.enabled = false;
-			float num19 = t - thanksScrollTime;
-			int num17 = 0;
-			int num18 = 25;
-			float num13 = 17f;
-			float num14 = 48f;
-			float num20 = 77f;
-			float num15 = -1f;
-			for (int num16 = 0; num16 < num18; num16++)
+			float scrollT = t - thanksScrollTime;
+			int listRow = 0;
+			int screenRows = 25;
+			float leftX = 17f;
+			float centreX = 48f;
+			float rightX = 77f;
+			float z = -1f;
+			for (int screenRow = 0; screenRow < screenRows; screenRow++)
 			{
 				// Row index scrolls at two rows per second; subtracting the row count starts every
 				// row negative, so the list enters from below.
-				num17 = (int)(num19 * 2f + (float)num16 - (float)num18);
+				listRow = (int)(scrollT * 2f + screenRow - screenRows);
 				// Wrap length is one row per three names plus 1.3 screens of blank rows, e.g. 90
 				// names gives 30 + 32.5 = 62. A negative value keeps its sign under %, so it stays
 				// below 1 until time catches up.
-				num17 %= (int)((float)thanksList.Count * 0.33333f + (float)num18 * 1.3f);
+				listRow %= (int)(thanksList.Count * 0.33333f + screenRows * 1.3f);
 				// Row value -1 is the one row just before the first name row, so the heading
 				// scrolls in ahead of the list.
-				if (num17 == -1)
+				if (listRow == -1)
 				{
 					string text = Globals.S("btnExtrasThanks");
 					// Fractional part of the scroll gives smooth sub-row motion; % binds before +,
-					// so only num19 * 2 is wrapped.
-					float num24 = 25f - (float)num16 + num19 * 2f % 1f;
-					float num25 = 1f;
+					// so only scrollT * 2 is wrapped.
+					float headingY = 25f - screenRow + scrollT * 2f % 1f;
+					float headingAlpha = 1f;
 					// Fades text over the bottom and top rows: alpha goes 0 to 1 between y 1 and 2
 					// and 1 to 0 between y 24 and 25.
-					if ((double)num24 < 2.0)
+					if (headingY < 2f)
 					{
-						num25 = num24 - 1f;
+						headingAlpha = headingY - 1f;
 					}
-					if ((double)num24 > 24.0)
+					if (headingY > 24f)
 					{
-						num25 = 1f - (num24 - 24f);
+						headingAlpha = 1f - (headingY - 24f);
 					}
-					Globals.RenderString(text, num14 - (int)(0.5f * (float)text.Length), num24, num15, Globals.COLOR_CREY_F * num25);
+					Globals.RenderString(text, centreX - (int)(0.5f * text.Length), headingY, z, Globals.COLOR_CREY_F * headingAlpha);
 				}
-				if (num17 < 0)
+				if (listRow < 0)
 				{
 					continue;
 				}
-				float num21 = 25f - (float)num16 + num19 * 2f % 1f;
-				float num22 = 1f;
-				if ((double)num21 < 2.0)
+				float rowY = 25f - screenRow + scrollT * 2f % 1f;
+				float rowAlpha = 1f;
+				if (rowY < 2f)
 				{
-					num22 = num21 - 1f;
+					rowAlpha = rowY - 1f;
 				}
-				if ((double)num21 > 24.0)
+				if (rowY > 24f)
 				{
-					num22 = 1f - (num21 - 24f);
+					rowAlpha = 1f - (rowY - 24f);
 				}
 				// Each row shows up to three names in columns centred at x 17, 48 and 77; the
 				// bounds checks let the last row hold fewer.
-				int num23 = num17 * 3;
-				if (num23 < thanksList.Count)
+				int nameID = listRow * 3;
+				if (nameID < thanksList.Count)
 				{
-					string text = thanksList[num23++];
-					Globals.RenderString(text, num13 - (int)(0.5f * (float)text.Length), num21, num15, thanksColor * num22);
+					string text = thanksList[nameID++];
+					Globals.RenderString(text, leftX - (int)(0.5f * text.Length), rowY, z, thanksColor * rowAlpha);
 				}
-				if (num23 < thanksList.Count)
+				if (nameID < thanksList.Count)
 				{
-					string text = thanksList[num23++];
-					Globals.RenderString(text, num14 - (int)(0.5f * (float)text.Length), num21, num15, thanksColor * num22);
+					string text = thanksList[nameID++];
+					Globals.RenderString(text, centreX - (int)(0.5f * text.Length), rowY, z, thanksColor * rowAlpha);
 				}
-				if (num23 < thanksList.Count)
+				if (nameID < thanksList.Count)
 				{
-					string text = thanksList[num23];
-					Globals.RenderString(text, num20 - (int)(0.5f * (float)text.Length), num21, num15, thanksColor * num22);
+					string text = thanksList[nameID];
+					Globals.RenderString(text, rightX - (int)(0.5f * text.Length), rowY, z, thanksColor * rowAlpha);
 				}
 			}
 			break;
@@ -264,12 +263,12 @@ public class ScreenExtras : TextScreen
 		// active tab neither reshuffles nor swaps language.
 		if (tabIDbyXY >= 0 && tabIDbyXY < tabRes.Length && tabIDbyXY != curTabID)
 		{
-			if (curTabID == 1)
+			if (curTabID == TAB_THANKS)
 			{
 				LeaveThanksTab();
 			}
 			curTabID = tabIDbyXY;
-			if (curTabID == 1)
+			if (curTabID == TAB_THANKS)
 			{
 				EnterThanksTab();
 			}
@@ -347,7 +346,7 @@ public class ScreenExtras : TextScreen
 	/// </summary>
 	public override void OnLeaveScreen(int toScreenID)
 	{
-		if (curTabID == 1)
+		if (curTabID == TAB_THANKS)
 		{
 			LeaveThanksTab();
 		}
@@ -355,7 +354,7 @@ public class ScreenExtras : TextScreen
 
 	public override void OnEnterScreen(int fromScreenID)
 	{
-		if (curTabID == 1)
+		if (curTabID == TAB_THANKS)
 		{
 			EnterThanksTab();
 		}
