@@ -199,47 +199,47 @@ public class ScreenInn : TextScreen
 		Globals.RenderNextLayer();
 		DrawSprites(t, dt);
 		Globals.RenderNextLayer();
-		string text = "-+-=-=-*-=";
-		int num = 0;
+		string groundChars = "-+-=-=-*-=";
+		int groundRow = 0;
 		for (int i = 0; i < 6; i++)
 		{
 			for (int j = 0; j < 96; j++)
 			{
 				// Two bands of six ground rows, each a sine-wobbled line of 96 characters; a row's
 				// cells flash brighter when a travelling sine wave passes above 0.8.
-				float num2 = 6f - (float)num + Mathf.Sin((0.3f + (float)i * 0.0005f) * (float)j + 0.1f * (float)i + 1f) * 0.5f;
-				if (Mathf.Sin((0.3f + (float)i * 0.0005f) * (float)j + 0.1f * (float)i + 1f + t * (1f + (float)i * 0.3f)) > 0.8f)
+				float y = 6f - groundRow + Mathf.Sin((0.3f + i * 0.0005f) * j + 0.1f * i + 1f) * 0.5f;
+				if (Mathf.Sin((0.3f + i * 0.0005f) * j + 0.1f * i + 1f + t * (1f + i * 0.3f)) > 0.8f)
 				{
 					// Character choice is a fixed hash of row and column into the ten-character
 					// pattern, so the ground texture does not change between frames.
-					Globals.RenderChr(text[(i * 777 + j * 7 + i * 77) % 10], j, num2, 40f, colorGround * 1.2f, isWide: false);
+					Globals.RenderChr(groundChars[(i * 777 + j * 7 + i * 77) % 10], j, y, 40f, colorGround * 1.2f, isWide: false);
 				}
 				else
 				{
-					Globals.RenderChr(text[(i * 777 + j * 7 + i * 77) % 10], j, num2, 40f, colorGround * 0.3f, isWide: false);
+					Globals.RenderChr(groundChars[(i * 777 + j * 7 + i * 77) % 10], j, y, 40f, colorGround * 0.3f, isWide: false);
 				}
 			}
-			num++;
+			groundRow++;
 		}
 		Globals.RenderNextLayer(isBack: false);
 		fire.Draw(t, dt);
 		Globals.RenderNextLayer();
-		num = 4;
+		groundRow = 4;
 		for (int k = 0; k < 6; k++)
 		{
 			for (int l = 0; l < 96; l++)
 			{
-				float num3 = 6f - (float)num + Mathf.Sin((0.1f + (float)k * 0.0005f) * (float)l + 0.1f * (float)k + 2f) * 1.1f;
-				if (Mathf.Sin((0.1f + (float)k * 0.0005f) * (float)l + 0.1f * (float)k + 2f + t * (1f + (float)k * 0.3f)) > 0.8f)
+				float y = 6f - groundRow + Mathf.Sin((0.1f + k * 0.0005f) * l + 0.1f * k + 2f) * 1.1f;
+				if (Mathf.Sin((0.1f + k * 0.0005f) * l + 0.1f * k + 2f + t * (1f + k * 0.3f)) > 0.8f)
 				{
-					Globals.RenderChr(text[(k * 2 * 777 + l * 7 + k * 77) % 10], l, num3, 40f, colorGround * 4f, isWide: false);
+					Globals.RenderChr(groundChars[(k * 2 * 777 + l * 7 + k * 77) % 10], l, y, 40f, colorGround * 4f, isWide: false);
 				}
 				else
 				{
-					Globals.RenderChr(text[(k * 2 * 777 + l * 7 + k * 77) % 10], l, num3, 40f, colorGround, isWide: false);
+					Globals.RenderChr(groundChars[(k * 2 * 777 + l * 7 + k * 77) % 10], l, y, 40f, colorGround, isWide: false);
 				}
 			}
-			num++;
+			groundRow++;
 		}
 		Globals.RenderNextLayer();
 		innLowSprite.Draw(t);
@@ -271,32 +271,32 @@ public class ScreenInn : TextScreen
 		Globals.RenderNextLayer(isBack: false);
 		flyCaption.Draw(t, dt, true);
 		Globals.RenderNextLayer(isBack: false);
-		string text2 = Globals.S("locnameInn");
+		string caption = Globals.S("locnameInn");
 		// Centres the title on the 96-column screen, e.g. an 8-letter name starts at 44.
-		float num4 = 48f - Mathf.Floor((float)text2.Length * 0.5f);
-		Globals.RenderString(text2, num4, 28f, -5f, colorTitle);
-		for (int num5 = 0; num5 < text2.Length; num5++)
+		float titleX = 48f - Mathf.Floor(caption.Length * 0.5f);
+		Globals.RenderString(caption, titleX, 28f, -5f, colorTitle);
+		for (int col = 0; col < caption.Length; col++)
 		{
 			// Character code 45 is '-', underlining the title.
-			Globals.RenderChr(45, num4 + (float)num5, 27f, -5f, colorSubTitle * 0.3f);
+			Globals.RenderChr(45, titleX + col, 27f, -5f, colorSubTitle * 0.3f);
 		}
 		if (!innWorkFlag)
 		{
-			float num6 = 10f;
-			float num7 = 19f;
-			Globals.RenderClearRect(num6, num7, 24, 6);
-			Globals.RenderFrame('|', '=', '+', num6, num7, 0f, 24, 6, Globals.COLOR_CREY_2 * 0.8f);
-			text2 = Globals.S("locdesInn1");
-			Globals.RenderStringCR(text2, num6 + 2f, num7 - 1f, -5f, colorLabels, 22);
-			text2 = Globals.S("innAllBooked");
-			Globals.RenderStringCR(text2, num6 + 2f, num7 - 3f, -5f, colorSubTitle, 26);
+			float innBoxX = 10f;
+			float innBoxY = 19f;
+			Globals.RenderClearRect(innBoxX, innBoxY, 24, 6);
+			Globals.RenderFrame('|', '=', '+', innBoxX, innBoxY, 0f, 24, 6, Globals.COLOR_CREY_2 * 0.8f);
+			caption = Globals.S("locdesInn1");
+			Globals.RenderStringCR(caption, innBoxX + 2f, innBoxY - 1f, -5f, colorLabels, 22);
+			caption = Globals.S("innAllBooked");
+			Globals.RenderStringCR(caption, innBoxX + 2f, innBoxY - 3f, -5f, colorSubTitle, 26);
 		}
-		float num8 = 60f;
-		float num9 = 19f;
-		Globals.RenderClearRect(num8, num9, 24, 6);
-		Globals.RenderFrame('|', '=', '+', num8, num9, 0f, 24, 6, Globals.COLOR_CREY_2 * 0.8f);
-		text2 = Globals.S("locdesSkillUp1");
-		Globals.RenderStringCR(text2, num8 + 2f, num9 - 1f, -5f, colorLabels, 22);
+		float skillBoxX = 60f;
+		float skillBoxY = 19f;
+		Globals.RenderClearRect(skillBoxX, skillBoxY, 24, 6);
+		Globals.RenderFrame('|', '=', '+', skillBoxX, skillBoxY, 0f, 24, 6, Globals.COLOR_CREY_2 * 0.8f);
+		caption = Globals.S("locdesSkillUp1");
+		Globals.RenderStringCR(caption, skillBoxX + 2f, skillBoxY - 1f, -5f, colorLabels, 22);
 		if (!innWorkFlag)
 		{
 			arrLeftSprite.Draw(t);
@@ -385,13 +385,13 @@ public class ScreenInn : TextScreen
 		{
 			// Centres the group at x 48 with 10 columns per member, e.g. 3 members sit at 38, 48
 			// and 58 minus half the sprite width.
-			heroPetList[k].idleSprite.x = (int)(48f - (float)(heroPetList.Count - 1) * 5f + (float)k * 10f - 0.5f * (float)heroPetList[k].idleSprite.cs.cols);
-			heroPetList[k].idleSprite.y = 2f + (float)heroPetList[k].idleSprite.cs.rows;
+			heroPetList[k].idleSprite.x = (int)(48f - (heroPetList.Count - 1) * 5f + k * 10f - 0.5f * heroPetList[k].idleSprite.cs.cols);
+			heroPetList[k].idleSprite.y = 2f + heroPetList[k].idleSprite.cs.rows;
 			heroPetList[k].idleSprite.z = -5f;
 			// Centres the HP bar under the sprite, assuming the "cur/max" text is two times the
 			// digit count of maxHP plus one characters wide.
-			heroPetList[k].idleSprite.crX = Mathf.Floor(heroPetList[k].idleSprite.x + 0.5f * (float)heroPetList[k].idleSprite.cs.cols - 0.5f * ((float)(Globals.GetDigitsCount(heroPetList[k].maxHP) * 2) + 1f));
-			heroPetList[k].idleSprite.crY = Mathf.Floor(heroPetList[k].idleSprite.x + 0.5f * (float)heroPetList[k].idleSprite.cs.cols - 2f);
+			heroPetList[k].idleSprite.crX = Mathf.Floor(heroPetList[k].idleSprite.x + 0.5f * heroPetList[k].idleSprite.cs.cols - 0.5f * (Globals.GetDigitsCount(heroPetList[k].maxHP) * 2 + 1f));
+			heroPetList[k].idleSprite.crY = Mathf.Floor(heroPetList[k].idleSprite.x + 0.5f * heroPetList[k].idleSprite.cs.cols - 2f);
 			heroPetList[k].idleSprite.fadeColor = Color.white;
 		}
 		// Check-in is only available once the HAVE_RES_BAG dialog flag is set.
