@@ -103,8 +103,7 @@ public class ScreenInn : TextScreen
 	{
 		if (!innWorkFlag)
 		{
-			ScreenInventory obj = (ScreenInventory)Globals.screens[12];
-			obj.fromWhatScreenID = 16;
+			((ScreenInventory)Globals.screens[12]).fromWhatScreenID = 16;
 			Globals.ChangeToScreen(12);
 		}
 	}
