@@ -83,11 +83,11 @@ public class ControlsInput : Controls.IActionMapActions
         // about 7 times a second. The planet map returns above this check, so its StickMove is
         // never throttled.
         if (Globals.frameStartTime < (lastMoveTime + joystickDelay)) return;
-        // The timestamp updates even when the phase is not Performed, so a Started or Canceled
-        // event also restarts the 0.13 s window.
-        lastMoveTime = Globals.frameStartTime;
         if (context.phase == InputActionPhase.Performed)
         {
+            // Only a step restarts the 0.13 s window: the Started event that comes with the
+            // first Performed one, when the stick leaves its rest, does not.
+            lastMoveTime = Globals.frameStartTime;
             // Unlike OnMove, this else chain sends only one direction per event, with horizontal
             // taking priority: a diagonal of (0.5, 0.5) gives only ArrowStickPress(3).
             if (v.x > 0.3f) Globals.curScreen.ArrowStickPress(3);

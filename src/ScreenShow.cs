@@ -1936,6 +1936,7 @@ public class ScreenShow : TextScreen
             hero2Sprite.y -= Mathf.Abs(dragonY2 - hero2Sprite.y) * dt;
         else
             hero2Sprite.y += Mathf.Abs(dragonY2 - hero2Sprite.y) * dt;
+        hero1Sprite.Draw(t, null);
         hero2Sprite.Draw(t, null);
         Globals.RenderNextLayer();
 

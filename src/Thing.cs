@@ -614,13 +614,9 @@ public class ThingPet : Thing
         subtype = btp;
     }
 
-    /// <summary>
-    /// Returns a ThingMech built with this subtype id, so the resulting thing has type thngMech,
-    /// not thngPet.
-    /// </summary>
-    public static ThingMech Create(int tp)
+    public static ThingPet Create(int tp)
     {
-        ThingMech r = new ThingMech(tp);
+        ThingPet r = new ThingPet(tp);
 
         switch (tp)
         {

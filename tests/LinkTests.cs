@@ -60,6 +60,16 @@ public class LinkTests
     });
 
     [Fact]
+    public void TheBarsSceneCarriesBothHeroes() => Isolated.Run(() =>
+    {
+        GameHost host = BootTo(4, ("startShow", "8"), ("startScreen", "4"));
+        host.Wait(3f);
+        // The first hero (HeroIdle2_1, '@') stands on the bars beside the one with the sword ('S').
+        Assert.Contains("@@@@@", host.ScreenText());
+        Assert.Contains("SSSSSSS", host.ScreenText());
+    });
+
+    [Fact]
     public void TheHairBossSceneSpeaksItsBubblesToTheLast() => Isolated.Run(() =>
     {
         GameHost host = BootTo(4, ("startShow", "10"), ("startScreen", "4"));

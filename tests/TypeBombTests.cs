@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -23,6 +25,13 @@ public class TypeBombTests
         host.Press(Key.Escape);
         host.Wait(1f);
         return host;
+    }
+
+    /// <summary>The context the Input System hands a stick's callbacks (the host has no gamepad).</summary>
+    static InputAction.CallbackContext Stick(InputActionPhase phase, Vector2 v)
+    {
+        return (InputAction.CallbackContext)Activator.CreateInstance(typeof(InputAction.CallbackContext),
+            BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { phase, v }, null);
     }
 
     [Fact]
@@ -84,6 +93,11 @@ public class TypeBombTests
         host.Release(Key.LeftCtrl);
         Assert.Equal(c + 12, editor.charUnderCursor);
         Assert.Equal('.', bomb.codes[8, x + 2]);
+        // So does the gamepad's stick: pushed from rest it sends Started and Performed in one frame.
+        Globals.controlsInput.OnMoveStick(Stick(InputActionPhase.Started, Vector2.right));
+        Globals.controlsInput.OnMoveStick(Stick(InputActionPhase.Performed, Vector2.right));
+        host.Frame();
+        Assert.Equal(c + 24, editor.charUnderCursor);
 
         // Deploy (Insert): all of a bug's characters on the bomb are 120 % of its health.
         host.Press(Key.Insert);
